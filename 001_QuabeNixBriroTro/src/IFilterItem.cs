@@ -1,0 +1,8 @@
+namespace QuabeNix.BriroTro
+{
+    interface IFilterItem
+    {
+        string ComputerSql { get; }
+        FilterToken Conjunction { get; }
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace QuabeNix.Foundation.Integration {
+    [AttributeUsage(AttributeTargets.Method)]
+    public class IntegrationCommandAttribute : Attribute { }
+}

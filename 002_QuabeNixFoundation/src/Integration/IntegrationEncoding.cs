@@ -1,0 +1,8 @@
+namespace QuabeNix.Foundation.Integration
+{
+    public enum IntegrationEncoding
+    {
+        None,
+        Base64
+    }
+}

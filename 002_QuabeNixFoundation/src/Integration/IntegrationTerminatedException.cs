@@ -1,0 +1,9 @@
+using System;
+
+namespace QuabeNix.Foundation.Integration {
+    [Serializable]
+    public class IntegrationTerminatedException : Exception {
+        public IntegrationTerminatedException()
+            : base("Integration API Server terminated unexpectedly") { }
+    }
+}

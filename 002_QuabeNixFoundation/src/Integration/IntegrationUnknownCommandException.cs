@@ -1,0 +1,9 @@
+using System;
+
+namespace QuabeNix.Foundation.Integration {
+    [Serializable]
+    public class IntegrationUnknownCommandException : Exception {
+        public IntegrationUnknownCommandException(string commandName)
+            : base("Unknown Integration API command " + commandName) { }
+    }
+}

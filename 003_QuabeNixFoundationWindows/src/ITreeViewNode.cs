@@ -1,0 +1,5 @@
+namespace QuabeNix.Foundation.Windows {
+    public interface ITreeViewNode {
+        ITreeViewNode Parent { get; }
+    }
+}

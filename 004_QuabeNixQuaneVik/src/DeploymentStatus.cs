@@ -1,0 +1,9 @@
+using QuabeNix.Foundation;
+
+namespace QuabeNix.QuaneVik {
+	public enum DeploymentStatus {
+		Queued,
+		Running,
+		Finished,
+	}
+}

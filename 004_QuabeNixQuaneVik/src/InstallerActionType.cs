@@ -1,0 +1,7 @@
+namespace QuabeNix.QuaneVik {
+	public enum InstallerActionType {
+		Invalid,
+		Package,
+		Command,
+	}
+}

@@ -1,0 +1,9 @@
+using QuabeNix.Foundation;
+
+namespace QuabeNix.QuaneVik {
+	public enum MsiOperation {
+		Install,
+		Uninstall,
+		Repair
+	}
+}

@@ -1,0 +1,96 @@
+using QuabeNix.Foundation;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System;
+
+namespace QuabeNix.QuaneVik
+{
+	internal sealed class DnsLookup
+	{
+		private readonly BackgroundWorker _dnsLookupWorker = new BackgroundWorker();
+		private readonly List<TargetViewModel> _pending = new List<TargetViewModel>();
+
+		public DnsLookup()
+		{
+			_dnsLookupWorker.WorkerReportsProgress = true;
+			_dnsLookupWorker.DoWork += DnsLookupWorker_DoWork;
+			_dnsLookupWorker.ProgressChanged += DnsLookupWorker_ProgressChanged;
+			_dnsLookupWorker.RunWorkerAsync();
+		}
+
+		private void DnsLookupWorker_DoWork(object sender, DoWorkEventArgs e)
+		{
+			while(true)
+			{
+				try
+				{
+					TargetViewModel notPinged = GetPendingLookup();
+					if(notPinged != null)
+					{
+						_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged));
+						try
+						{
+							IPHostEntry ipHostEntry = Dns.GetHostEntry(notPinged.Name);
+							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, ipHostEntry));
+							continue;
+						}
+						catch(Exception ex)
+						{
+							if(ex is SocketException)
+							{
+								if(((SocketException)ex).ErrorCode.IsOneOf(11004, 11001))
+								{
+									_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, new Exception("Computer not found in DNS")));
+									continue;
+								}
+							}
+							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, ex));
+							continue;
+						}
+					}
+				}
+				catch(Exception ex)
+				{
+					Log.Current.Warning(ex);
+				}
+				Thread.Sleep(TimeSpan.FromMilliseconds(250));
+			}
+		}
+
+		private static void DnsLookupWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		{
+			DnsLookupViewModel result = (DnsLookupViewModel)e.UserState;
+			result.Target.DnsLookup = result;
+		}
+
+		private TargetViewModel GetPendingLookup()
+		{
+			lock(_pending)
+			{
+				TargetViewModel result = _pending.OrderBy(item => item.Name.ToLower()).FirstOrDefault();
+				_pending.Remove(result);
+				return result;
+			}
+		}
+
+		public void Start(TargetViewModel item)
+		{
+			lock(_pending)
+			{
+				_pending.Add(item);
+			}
+		}
+
+		public void Stop(TargetViewModel item)
+		{
+			lock(_pending)
+			{
+				_pending.Remove(item);
+			}
+		}
+	}
+}

@@ -1,0 +1,82 @@
+namespace QuabeNix.RemoteAdminRepair.Engine.Tests {
+	using QuabeNix.RemoteAdminRepair.Engine.Repairs;
+	using System;
+	using System.Collections.Generic;
+	using System.ComponentModel;
+	using System.Runtime.InteropServices;
+
+	internal class TestAdminShare : Test {
+
+		private const int NERR_Success = 0;
+		private const int ERROR_MORE_DATA = 234;
+		private const int NERR_ServerNotStarted = 2114;
+
+		public TestAdminShare(TestProcessor processor)
+			: base(processor) {
+
+		}
+
+		protected override void Execute() {
+
+			var names = GetShareNames();
+
+			if (names == null) {
+
+				AddRepair(new RepairServerService());
+
+				return;
+			}
+
+			if (!names.Contains("ADMIN$")) {
+
+				AddRepair(new RepairEnableAdminShare());
+			}
+		}
+
+		protected internal override string GetHelpTopic() {
+
+			return null;
+		}
+
+		private static HashSet<string> GetShareNames() {
+
+			var result = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
+			var entriesRead = 0;
+			var read = 0;
+			var total = 0;
+			var buffer = IntPtr.Zero;
+			var status = QuabeNix.Foundation.Win32.NetShareEnum(null, 0, ref buffer, -1, ref read, ref total, ref entriesRead);
+
+			if (status == NERR_ServerNotStarted) {
+
+				return null;
+			}
+
+			switch (status) {
+
+				case ERROR_MORE_DATA:
+				case NERR_Success:
+
+					for (var i = 0; i < read; i++) {
+
+						var item = new IntPtr(buffer.ToInt64() + Marshal.SizeOf(buffer) * i);
+						var ptr = Marshal.ReadIntPtr(item);
+						var name = Marshal.PtrToStringUni(ptr);
+
+						result.Add(name);
+					}
+
+					QuabeNix.Foundation.Win32.NetApiBufferFree(buffer);
+
+					return result;
+			}
+
+			throw new Win32Exception(status);
+		}
+
+		protected internal override string GetTitle() {
+
+			return "Admin Share Enabled";
+		}
+	}
+}
