@@ -52,7 +52,7 @@ namespace QuabeNix.Foundation
         /// <summary>Opens the parent node</summary>
         public RegistrySettings OpenParent()
         {
-            return new RegistrySettings(IsUser, IO.Path.GetDirectoryName(Path));
+            return new RegistrySettings(IsUser, FileSystem.TryGetDirectoryName(Path));
         }
         
         /// <summary>Opens a child node with the specified name</summary>

@@ -3,6 +3,35 @@ using System.Text.RegularExpressions;
 
 namespace QuabeNix.Foundation
 {
+	/// <summary>A failed SQLite statement: the library's exception as the inner one, with the SQL that failed.</summary>
+	[Serializable]
+	public class SqliteException : Exception
+	{
+		public SqliteException( Exception ex, string sql )
+			: base( ex.Message, ex )
+		{
+			Sql = sql;
+		}
+
+		public string Sql { get; private set; }
+
+		/// <summary>The most specific exception for <paramref name="ex"/>: foreign key, unique, or plain.</summary>
+		public static SqliteException NewException( Exception ex, string sql )
+		{
+			var existing = ex as SqliteException;
+			if( existing != null )
+				return existing;
+
+			if( SqliteForeignKeyException.IsError( ex ) )
+				return new SqliteForeignKeyException( ex, sql );
+
+			if( SqliteUniqeException.IsError( ex ) )
+				return new SqliteUniqeException( ex, sql );
+
+			return new SqliteException( ex, sql );
+		}
+	}
+
 	[Serializable]
 	public class SqliteForeignKeyException : SqliteException
 	{
