@@ -29,8 +29,18 @@ namespace QuabeNix.Foundation
 				return false;
 			}
 
-			using( var rsa = key.CreateProvider() )
-				return rsa.VerifyData( Types.Utf8Encode( data ), new SHA1CryptoServiceProvider(), signatureBytes );
+			if( signatureBytes.Length == 0 )
+				return false;
+
+			try
+			{
+				using( var rsa = key.CreateProvider() )
+					return rsa.VerifyData( Types.Utf8Encode( data ), new SHA1CryptoServiceProvider(), signatureBytes );
+			}
+			catch( CryptographicException )
+			{
+				return false;
+			}
 		}
 	}
 

@@ -215,6 +215,7 @@ namespace QuabeNix.Tests.Foundation
 		[Theory]
 		[InlineData( "<License><Name>n</Name><Code>QuaneVik</Code><E-Mail>a@b.c</E-Mail><Expires>9000</Expires><ID>6f1c3bd0-3f1e-4f57-9d0b-111111111111</ID><Type>2</Type><Signature>AAECAwQ=</Signature></License>" )]
 		[InlineData( "<License><Name>n</Name><Code>OtherProduct</Code><E-Mail>a@b.c</E-Mail><Expires>9000</Expires><ID>6f1c3bd0-3f1e-4f57-9d0b-111111111111</ID><Type>2</Type><Signature>not base64!</Signature></License>" )]
+		[InlineData( "<License><Code>QuaneVik</Code><Expires>9000</Expires><Type>2</Type></License>" )]
 		[InlineData( "--- START LICENSE --- <License><Type>2 --- END LICENSE ---" )]
 		public void AALicense_RefusesKeysItCannotVerify( string key )
 		{
