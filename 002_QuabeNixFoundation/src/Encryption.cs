@@ -60,41 +60,44 @@ namespace QuabeNix.Foundation
             return UnprotectForUser(Convert.FromBase64String(Types.MakeString(data))).Utf8Decode();
         }
 
-        /// <summary>AES-256 (CBC) with a key hashed from the text; the random IV leads the result.</summary>
+        /// <summary>AES-256 (CBC) and HMAC-SHA256 with keys hashed from the text: IV, ciphertext, then the MAC of both.</summary>
         public static byte[] Encrypt(byte[] data, string key)
         {
-            using (var aes = CreateAes(key))
-            using (var encryptor = aes.CreateEncryptor())
+            var keys = DeriveKeys(key);
+            using (var aes = Aes.Create())
+            using (var encryptor = aes.CreateEncryptor(keys.Take(32).ToArray(), aes.IV))
+            using (var mac = new HMACSHA256(keys.Skip(32).ToArray()))
             {
-                return aes.IV.Concat(encryptor.TransformFinalBlock(data, 0, data.Length)).ToArray();
+                var result = aes.IV.Concat(encryptor.TransformFinalBlock(data, 0, data.Length)).ToArray();
+                return result.Concat(mac.ComputeHash(result)).ToArray();
             }
         }
 
-        /// <summary>Reverses Encrypt; CryptographicException when the data is not ciphertext of this key.</summary>
+        /// <summary>Reverses Encrypt; CryptographicException when the data is not encrypted with this key.</summary>
         public static byte[] Decrypt(byte[] data, string key)
         {
-            using (var aes = CreateAes(key))
+            var keys = DeriveKeys(key);
+            using (var aes = Aes.Create())
+            using (var mac = new HMACSHA256(keys.Skip(32).ToArray()))
             {
-                var ivLength = aes.BlockSize / 8;
-                if (data == null || data.Length < 2 * ivLength || data.Length % ivLength != 0)
-                    throw new CryptographicException("The data is not encrypted data.");
+                const int ivLength = 16, macLength = 32;
+                var length = data == null ? 0 : data.Length - macLength;
+                if (length < 2 * ivLength || !mac.ComputeHash(data, 0, length).SequenceEqual(data.Skip(length)))
+                    throw new CryptographicException("The data is not encrypted with this key.");
 
-                aes.IV = data.Take(ivLength).ToArray();
-                using (var decryptor = aes.CreateDecryptor())
+                using (var decryptor = aes.CreateDecryptor(keys.Take(32).ToArray(), data.Take(ivLength).ToArray()))
                 {
-                    return decryptor.TransformFinalBlock(data, ivLength, data.Length - ivLength);
+                    return decryptor.TransformFinalBlock(data, ivLength, length - ivLength);
                 }
             }
         }
 
-        private static Aes CreateAes(string key)
+        private static byte[] DeriveKeys(string key)
         {
-            var aes = Aes.Create();
-            using (var sha = SHA256.Create())
+            using (var sha = SHA512.Create())
             {
-                aes.Key = sha.ComputeHash(Types.Utf8Encode(key));
+                return sha.ComputeHash(Types.Utf8Encode(key));
             }
-            return aes;
         }
     }
 }

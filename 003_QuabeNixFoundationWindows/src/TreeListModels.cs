@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using QuabeNix.Foundation.Types;
+using static QuabeNix.Foundation.Types;
 using JetBrains.Annotations;
 
 namespace QuabeNix.Foundation.Windows

@@ -2,7 +2,7 @@ namespace QuabeNix.QuaneVik.Preferences
 {
     using System.Windows;
     using QuabeNix.Foundation;
-    using QuabeNix.Foundation.AppInfo;
+    using static QuabeNix.Foundation.AppInfo;
     using QuabeNix.Foundation.Windows.Updating;
 
     /// <summary>
