@@ -10,7 +10,6 @@ using System.Windows.Input;
 using QuabeNix.Foundation;
 using QuabeNix.Foundation.Windows;
 using System.Collections.Generic;
-using QuabeNix.QuaneVik.Diagnose;
 using System.IO;
 
 namespace QuabeNix.QuaneVik
@@ -137,12 +136,12 @@ namespace QuabeNix.QuaneVik
 
 		private void DiagnoseCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && e.Parameter is DeploymentComputerViewModel;
+			e.CanExecute = IsLoaded && e.Parameter is DeploymentComputerViewModel && ((DeploymentComputerViewModel)e.Parameter).Error != null;
 		}
 
 		private void DiagnoseCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			DiagnoseWindow.Show(this, e.Parameter as DeploymentComputerViewModel);
+			DiagnoseWindow.Show(this, ((DeploymentComputerViewModel)e.Parameter).Error);
 		}
 
 		private void DuplicateFailedButton_Click(object sender, RoutedEventArgs e)

@@ -28,13 +28,13 @@ namespace QuabeNix.QuaneVik
 		// Gets the selected installers
 		private IEnumerable<InstallerViewModel> SelectedInstallers
 		{
-			get { return List.SelectedItems.Cast<InstallerViewModel>(); }
+			get { return List.SelectedItems.OfType<InstallerViewModel>(); }
 		}
 
 		// Can execute the delete command
 		private void DeleteCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count > 0;
+			e.CanExecute = IsLoaded && SelectedInstallers.Any();
 			e.Handled = true;
 		}
 
@@ -67,7 +67,7 @@ namespace QuabeNix.QuaneVik
 		// Can execute the deploy now command
 		private void DeployNowCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count == 1;
+			e.CanExecute = IsLoaded && SelectedInstallers.Count() == 1;
 		}
 
 		// Deploys the selected installer now
@@ -91,7 +91,7 @@ namespace QuabeNix.QuaneVik
 		// Can execute the duplicate command.
 		private void DuplicateCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count == 1;
+			e.CanExecute = IsLoaded && SelectedInstallers.Count() == 1;
 		}
 
 		// Duplicates the selected installer
@@ -103,7 +103,7 @@ namespace QuabeNix.QuaneVik
 		// Can execute the edit installer command
 		private void EditInstallerCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count == 1;
+			e.CanExecute = IsLoaded && SelectedInstallers.Count() == 1;
 		}
 
 		// Opens the properties of the selected item in context for editing
@@ -115,7 +115,7 @@ namespace QuabeNix.QuaneVik
 		// Can execute the export command
 		private void ExportInstallersCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count > 0;
+			e.CanExecute = IsLoaded && SelectedInstallers.Any();
 			e.Handled = true;
 		}
 
@@ -149,7 +149,7 @@ namespace QuabeNix.QuaneVik
 		// Can execute the open command
 		private void OpenInstalleCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
-			e.CanExecute = IsLoaded && List.SelectedItems.Count == 1;
+			e.CanExecute = IsLoaded && SelectedInstallers.Count() == 1;
 		}
 
 		// Gives focus to the selected installer

@@ -259,7 +259,7 @@ namespace QuabeNix.QuaneVik
 		{
 			try
 			{
-				var installer = new InstallerViewModel(SelectedInstaller);
+				var installer = new InstallerViewModel(viewModel);
 				installer.Name += " Copy";
 				if (InstallerWindow.EditInstaller(this, installer))
 				{
@@ -518,6 +518,23 @@ namespace QuabeNix.QuaneVik
 				Prompt.Notify(
 					"This document was exported from ZALVOTO Deploy Pro, it may contain features not available in this version of ZALVOTO Deploy which will be lost.");
 			}
+		}
+
+		// Fills the tree with the installer folders and all deployments and restores its expanded folders and selection
+		private void Refresh()
+		{
+			Tree.ItemsSource = new ITreeViewNode[] { ViewModel.RootInstallerFolder, ViewModel.AllDeployments };
+			TreeNodeViewModel.NodePropertyChanged -= TreeNodeNameChanged;
+			TreeNodeViewModel.NodePropertyChanged += TreeNodeNameChanged;
+			Tree.UpdateLayout();
+			Tree.ExpandNode(ViewModel.RootInstallerFolder);
+			var expandedIds = this.Settings().ReadGuids("Expanded Nodes", new Guid[0]).ToArray();
+			var folders = ViewModel.RootInstallerFolder.GetFolders().ToArray();
+			folders.Where(item => expandedIds.Contains(item.Id)).ForEach(Tree.ExpandNode);
+			var selectedId = this.Settings().ReadGuid("LastSelectedItem", Guid.Empty);
+			Tree.SelectNode(selectedId == AllDeploymentsNodeId
+				? ViewModel.AllDeployments
+				: folders.Cast<ITreeViewNode>().Concat(ViewModel.AllInstallers).FirstOrDefault(item => ((TreeNodeViewModel)item).Id == selectedId));
 		}
 
 		private void Rename(InstallerFolderViewModel folder)

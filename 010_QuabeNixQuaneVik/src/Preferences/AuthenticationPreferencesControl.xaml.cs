@@ -11,6 +11,7 @@ namespace QuabeNix.QuaneVik.Preferences
 		public AuthenticationPreferencesControl()
 		{
 			InitializeComponent();
+			DataContext = AuthenticationPreferences.Authentication;
 		}
 	}
 }
