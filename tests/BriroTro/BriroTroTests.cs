@@ -120,7 +120,7 @@ insert into Collection values (4, 'Broken', 2, 'Pelrilor.QuabeNix.DynamicCollect
             var fileName = XElement.Parse(result.Out).Attribute("FileName").Value;
             try
             {
-                Assert.Equal("ComputerID&Name\r\n1&Office+%26+Co\r\n2&7-Zip\r\n4&%00\r\n", File.ReadAllText(fileName));
+                Assert.Equal("ComputerID&Name\r\n1&Office%20%26%20Co\r\n2&7-Zip\r\n4&%00\r\n", File.ReadAllText(fileName));
             }
             finally
             {
