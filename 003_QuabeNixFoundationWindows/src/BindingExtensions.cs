@@ -85,7 +85,7 @@ namespace QuabeNix.Foundation.Windows
             if (binding.RelativeSource != null)
                 copy.RelativeSource = binding.RelativeSource;
 
-            if (Types.IsNotEmpty(binding.ElementName))
+            if (binding.ElementName.IsNotEmpty())
                 copy.ElementName = binding.ElementName;
 
             return copy;

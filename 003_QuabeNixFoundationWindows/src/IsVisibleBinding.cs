@@ -49,7 +49,7 @@ namespace QuabeNix.Foundation.Windows
             var element = (UIElement)sender;
             var target = GetDataContext(element);
             if (target != null)
-                BindDataContext(Types.MakeBool(e.NewValue) ? element : null, target);
+                BindDataContext(e.NewValue.MakeBool() ? element : null, target);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace QuabeNix.Foundation.Windows
         /// </summary>
         /// <param name="element">指定元素。</param>
         /// <returns>返回元素是否可以打印。</returns>
-        public static bool GetIsPrintable(DependencyObject element)
+        public static bool GetIsPrintable(this DependencyObject element)
         {
             return (bool)element.GetValue(IsPrintableProperty);
         }
@@ -28,7 +28,7 @@ namespace QuabeNix.Foundation.Windows
         /// </summary>
         /// <param name="element">指定元素。</param>
         /// <param name="value">新值。</param>
-        public static void SetIsPrintable(DependencyObject element, bool value)
+        public static void SetIsPrintable(this DependencyObject element, bool value)
         {
             element.SetValue(IsPrintableProperty, value);
         }

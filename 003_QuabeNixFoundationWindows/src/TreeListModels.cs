@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using QuabeNix.Foundation.Types;
 using JetBrains.Annotations;
 
 namespace QuabeNix.Foundation.Windows
@@ -121,9 +120,6 @@ namespace QuabeNix.Foundation.Windows
         [UsedImplicitly]
         public IDataObject Data { get; private set; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class TreeListNoLazyLoadAttribute : Attribute { }
 
     class TreeListNode : DependencyObject
     {

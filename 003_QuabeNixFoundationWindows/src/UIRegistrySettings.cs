@@ -14,7 +14,7 @@ namespace QuabeNix.Foundation.Windows
 public abstract class UIRegistrySettings : RegistrySettings
 {
     protected UIRegistrySettings(string path)
-        : base(memoryOnly: true, paths: path)
+        : base(true, path)
     {
     }
 

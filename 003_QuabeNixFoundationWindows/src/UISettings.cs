@@ -5,15 +5,15 @@ namespace QuabeNix.Foundation.Windows
 {
 public class UISettings : UIRegistrySettings
 {
-    private static readonly string _registryKey = Path.Combine(AppInfo.Entry.AssemblyRegistryPath, "UISettings");
+    private static readonly string _registryKey = System.IO.Path.Combine(AppInfo.Entry.AssemblyRegistryPath, "UISettings");
 
     public UISettings(Type elementType)
-        : base(Path.Combine(_registryKey, elementType.Name.MakeString()))
+        : base(System.IO.Path.Combine(_registryKey, elementType.Name.MakeString()))
     {
     }
 
     public UISettings(RegistrySettings parent, string name)
-        : base(Path.Combine(parent.Path, name))
+        : base(System.IO.Path.Combine(parent.Path, name))
     {
     }
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Security;
 using System.Collections.ObjectModel;
 using QuabeNix.Foundation.ActiveDirectory;
-using Directory = QuabeNix.Foundation.ActiveDirectory.Directory;
 
 namespace QuabeNix.Foundation.Windows.ActiveDirectory
 {
