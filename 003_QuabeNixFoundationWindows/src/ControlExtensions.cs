@@ -128,11 +128,11 @@ namespace QuabeNix.Foundation.Windows
 		}
 
 		/// <summary>
-		/// Gives every menu item with a text header an access key (an underscore before a letter no sibling uses yet).
+		/// Gives every menu item with a fixed text header an access key (an underscore before a letter no sibling uses yet).
 		/// </summary>
 		public static void NormalizeAccelerators(this ItemsControl menu)
 		{
-			var items = menu.Items.OfType<MenuItem>().Where(item => item.Header is string).ToList();
+			var items = menu.Items.OfType<MenuItem>().Where(item => item.Header is string && !BindingOperations.IsDataBound(item, HeaderedItemsControl.HeaderProperty)).ToList();
 			var used = new HashSet<char>(items.Select(item => GetAccessKey((string)item.Header)));
 			foreach (var item in items.Where(item => GetAccessKey((string)item.Header) == '\0'))
 			{
