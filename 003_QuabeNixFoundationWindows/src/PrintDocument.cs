@@ -1,51 +1,51 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
+using C1.C1Preview;
 
 namespace QuabeNix.Foundation.Windows
 {
     /// <summary>
-    /// A titled document that can be printed (after the print dialog) or previewed; the document handed on by
-    /// <see cref="PrintingExtensions.AddPrinting" /> to the Print and PrintPreview commands.
+    /// A titled document of render objects (built with <see cref="PrintingExtensions" />: AddTable, AddParagraph, ToRenderTable, ...
+    /// on <c>Document.Body</c>) that the Print and PrintPreview commands of <see cref="PrintingExtensions.AddPrinting" /> print or preview.
     /// </summary>
     public class PrintDocument
     {
-        public PrintDocument(string title, FlowDocument document)
+        private static readonly Size PreviewPageSize = new Size(8.5 * 96, 11 * 96);
+
+        public PrintDocument(string title, C1PrintDocument document)
         {
             Title = title;
             Document = document;
         }
 
-        public FlowDocument Document { get; private set; }
+        public C1PrintDocument Document { get; private set; }
 
         public string Title { get; private set; }
 
         /// <summary>
-        /// Shows the print dialog and prints the document on the chosen printer.
+        /// Shows the print dialog and prints the document on pages of the chosen printer.
         /// </summary>
         public void PrintDialog()
         {
             var dialog = new System.Windows.Controls.PrintDialog();
             if (dialog.ShowDialog() == true)
             {
-                Document.PageWidth = dialog.PrintableAreaWidth;
-                Document.PageHeight = dialog.PrintableAreaHeight;
-                Document.ColumnWidth = dialog.PrintableAreaWidth;
-                dialog.PrintDocument(((IDocumentPaginatorSource)Document).DocumentPaginator, Title);
+                var pages = Document.ToFixedDocument(new Size(dialog.PrintableAreaWidth, dialog.PrintableAreaHeight));
+                dialog.PrintDocument(pages.DocumentPaginator, Title);
             }
         }
 
         /// <summary>
-        /// Shows the document page by page in a window over the active window.
+        /// Shows the document on letter-size pages in a window over the active window.
         /// </summary>
         public void PrintPreview()
         {
             var window = new Window
             {
                 Title = Title,
-                Width = 800,
-                Height = 600,
-                Content = new FlowDocumentReader { Document = Document, ViewingMode = FlowDocumentReaderViewingMode.Page }
+                Width = 900,
+                Height = 700,
+                Content = new DocumentViewer { Document = Document.ToFixedDocument(PreviewPageSize) }
             };
             window.ShowDialog(UIApp.App.GetActiveWindow());
         }
