@@ -141,11 +141,6 @@ namespace QuabeNix.Foundation.Windows
 			app.SessionEnding += Application_SessionEnding;
 			Dispatcher = app.Dispatcher; // Save at app level so we can disptach UI invokes to main dispatcher later.
 
-			if (Updating.UpdateChecker.Current.IsAutoCheckEnabled)
-			{
-				Updating.UpdateChecker.Current.Start();
-			}
-
 			FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
 				new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag)));
 		}
