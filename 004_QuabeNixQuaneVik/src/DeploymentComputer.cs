@@ -29,7 +29,7 @@ namespace QuabeNix.QuaneVik {
 
     public bool IsFailed { get { return Runner.IsFailed; } }
     public bool IsFinished { get { return Runner.IsFinished; } }
-    public bool IsNotRunning { get { return Runner.IsNotFinished; } }
+    public bool IsNotRunning { get { return !Runner.IsRunning; } }
     public bool IsRunning { get { return Runner.IsRunning; } }
     public bool IsQueued { get { return Runner.IsQueued; } }
     public bool IsSuccessful { get { return Runner.IsSuccessful; } }

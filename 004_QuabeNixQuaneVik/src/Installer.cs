@@ -15,13 +15,13 @@ namespace QuabeNix.QuaneVik {
       Action = action ?? new InstallerActionPackage();
     }
 
-    public Installer(Installer source) : this(null) {
+    public Installer(Installer source) : this((InstallerAction)null) {
       Name = source.Name;
       FolderId = source.FolderId;
       Action = source.Action.Copy();
     }
 
-    public Installer(XContainer element) : this(null) {
+    public Installer(XContainer element) : this((InstallerAction)null) {
       if (element == null) return;
       Name = element.GetElementValue("Name");
       Id = element.GetElementValue("Id").MakeGuid();
