@@ -20,6 +20,16 @@ namespace QuabeNix.Foundation
 		public const int ERROR_SERVICE_EXISTS = 1073;
 		public const int ERROR_SESSION_CREDENTIAL_CONFLICT = 1219;
 		public const int ERROR_LOGON_FAILURE = 1326;
+		public const int ERROR_SHARING_VIOLATION = 32;
+		public const int ERROR_NETNAME_DELETED = 64;
+		public const int ERROR_BAD_NET_NAME = 67;
+		public const int ERROR_BAD_EXE_FORMAT = 193;
+		public const int ERROR_EXE_MACHINE_TYPE_MISMATCH = 216;
+		public const int ERROR_SERVICE_LOGON_FAILED = 1069;
+		public const int ERROR_NOT_ENOUGH_SERVER_MEMORY = 1130;
+		public const int ERROR_ACCOUNT_DISABLED = 1331;
+		public const int ERROR_NO_SYSTEM_RESOURCES = 1450;
+		public const int ERROR_ACCOUNT_LOCKED_OUT = 1909;
 	}
 
 	/// <summary>
@@ -212,6 +222,12 @@ namespace QuabeNix.Foundation
 
 		[DllImport( "advapi32.dll" )]
 		public static extern uint LsaClose( IntPtr objectHandle );
+
+		[DllImport( "advapi32.dll", SetLastError = true )]
+		public static extern uint LsaAddAccountRights( IntPtr policyHandle, byte[] accountSid, LSA_UNICODE_STRING[] userRights, int countOfRights );
+
+		[DllImport( "advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true )]
+		public static extern bool LookupAccountName( string systemName, string accountName, byte[] sid, ref int sidLength, System.Text.StringBuilder referencedDomainName, ref int referencedDomainNameLength, out int use );
 
 		#endregion
 

@@ -173,12 +173,11 @@ namespace QuabeNix.Runner
                 }
             }
 
-            var runFolder = @"\\{0}\ADMIN$\{1}Runner\{2}".FormatWith(UncName, AppName, _runId);
-            TryFileAccess(runFolder, () => Directory.CreateDirectory(Path.Combine(runFolder, RunnerService.FilesFolderName)));
-            _runFolder = runFolder;
+            _runFolder = @"\\{0}\ADMIN$\{1}Runner\{2}".FormatWith(UncName, AppName, _runId);
+            TryFileAccess(_runFolder, () => Directory.CreateDirectory(Path.Combine(_runFolder, RunnerService.FilesFolderName)));
 
             var runnerFile = typeof(RemoteRunner).Assembly.Location;
-            TryFileAccess(runFolder, () => File.Copy(runnerFile, Path.Combine(runFolder, Path.GetFileName(runnerFile))));
+            TryFileAccess(_runFolder, () => File.Copy(runnerFile, Path.Combine(_runFolder, Path.GetFileName(runnerFile))));
         }
 
         private void CopyFiles(FileAccessCache cache, KeyValuePair<string, string>[] files)
