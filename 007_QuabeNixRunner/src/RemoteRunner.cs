@@ -221,7 +221,7 @@ namespace QuabeNix.Runner
 
         private RunnerException CreateFileException(int error, string path, Exception inner)
         {
-            var message = Win32.GetWin32ErrorMessage(error);
+            var message = inner.Message;
             if (LogonErrors.Contains(error)) return new FileAuthenticationException(Name, message, path);
             switch (error)
             {
