@@ -12,28 +12,15 @@ using QuabeNix.GalmeVia.Integration;
 using Xunit;
 
 namespace QuabeNix.Tests.GalmeVia {
-    // Changes HOME and MONO_REGISTRY_PATH, so it runs alone.
-    [CollectionDefinition(nameof(GalmeViaClientTests), DisableParallelization = true)]
-    public class GalmeViaClientCollection {
-    }
-
-    // GalmeViaClient.Current keeps the server it has found for the life of its AppDomain, and Mono reads MONO_REGISTRY_PATH once
-    // per AppDomain, so each test drives the client in an AppDomain of its own, with HOME and the registry in a temporary folder.
-    // InstallDir is set where an installer of the inventory product sets it; the stand-in GalmeViaConsole is copied there.
-    [Collection(nameof(GalmeViaClientTests))]
+    // GalmeViaClient.Current keeps the server it has found for the life of its AppDomain, so each test drives the client in an
+    // AppDomain of its own (HKLM is the run's temporary registry, see TestEnvironment). InstallDir is set where an installer of the
+    // inventory product sets it, and the stand-in GalmeViaConsole is copied there.
     public class GalmeViaClientTests : IDisposable {
-        private readonly String _temp = Path.Combine(Path.GetTempPath(), "GalmeViaClientTests." + Guid.NewGuid());
-        private readonly String _installDir;
-        private readonly String _home = Environment.GetEnvironmentVariable("HOME");
-        private readonly String _registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+        private readonly String _installDir = TestEnvironment.NewFolder();
         private readonly AppDomain _domain;
         private readonly Client _client;
 
         public GalmeViaClientTests() {
-            _installDir = Path.Combine(_temp, "Inventory");
-            Directory.CreateDirectory(_installDir);
-            Environment.SetEnvironmentVariable("HOME", _temp);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(_temp, "registry"));
             _domain = AppDomain.CreateDomain(nameof(GalmeViaClientTests), null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             _client = (Client)_domain.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName);
             _client.SetInstallDir(_installDir);
@@ -41,9 +28,6 @@ namespace QuabeNix.Tests.GalmeVia {
 
         public void Dispose() {
             AppDomain.Unload(_domain);
-            Environment.SetEnvironmentVariable("HOME", _home);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", _registry);
-            Directory.Delete(_temp, true);
         }
 
         private void InstallGalmeVia() {
