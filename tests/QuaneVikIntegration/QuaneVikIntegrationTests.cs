@@ -27,8 +27,8 @@ namespace QuabeNix.Tests.QuaneVikIntegration
 		{
 			var dir = TestEnvironment.NewFolder();
 			var bin = AppDomain.CurrentDomain.BaseDirectory;
-			foreach( var file in Directory.GetFiles( bin, "QuabeNix.*" ).Concat( new[] { Path.Combine( bin, "QuaneVikIntegrationServer.exe" ) } ) )
-				File.Copy( file, Path.Combine( dir, Path.GetFileName( file ) ) );
+			foreach( var file in new[] { "QuaneVikIntegrationServer.exe", "QuabeNix.QuaneVik.dll", "QuabeNix.Runner.exe", "QuabeNix.Foundation.dll" } )
+				File.Copy( Path.Combine( bin, file ), Path.Combine( dir, file ) );
 			File.Copy( Path.Combine( bin, "QuaneVikConsoleStandIn.exe" ), Path.Combine( dir, "QuaneVikConsole.exe" ) );
 			using( var key = Registry.LocalMachine.CreateSubKey( @"SOFTWARE\QuabeNix\Deploy" ) )
 			{
