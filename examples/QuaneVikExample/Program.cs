@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using QuabeNix.Foundation;
 
 namespace QuabeNix.QuaneVik.Integration.Example {
 
@@ -28,8 +28,15 @@ namespace QuabeNix.QuaneVik.Integration.Example {
             }
 
             if (args.Length == 2) {
-                client.DeployTo(int.Parse(args[0]), args[1].Split(','));
-                Console.WriteLine("Asked to deploy installer {0} to {1}", args[0], args[1]);
+                try {
+                    client.DeployTo(int.Parse(args[0]), args[1].Split(','));
+                    Console.WriteLine("Asked to deploy installer {0} to {1}", args[0], args[1]);
+                }
+                catch (ErrorException ex) {
+                    // The server's error, e.g. "ZALVOTO Deploy Console not found" when InstallDir holds no QuaneVikConsole.exe.
+                    Console.Error.WriteLine(ex.Message);
+                    return 1;
+                }
             }
 
             return 0;
