@@ -21,11 +21,6 @@ namespace QuabeNix.Tests.RemoteAdminRepair
 	[Collection( "RemoteAdminRepair" )]
 	public class ProcessorTests
 	{
-		public ProcessorTests()
-		{
-			TestEnvironment.Ensure();
-		}
-
 		[Fact]
 		public void RemoteTestsRunInOrderAndEachRecordsItsError()
 		{
