@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Windows.Input;
 using QuabeNix.Foundation;
+using QuabeNix.Foundation.Windows;
 
 namespace QuabeNix.RemoteAdminRepair
 {
@@ -133,15 +131,14 @@ namespace QuabeNix.RemoteAdminRepair
 		{
 			var row = (ResultRow)ResultList.SelectedItem;
 			var topic = row.Item.GetHelpTopic();
-			var helpFile = topic == null ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, topic);
 
-			if (helpFile != null && File.Exists(helpFile))
+			if (topic != null)
 			{
-				Process.Start(helpFile);
+				Documentation.OpenRedirect(topic, null);
 				return;
 			}
 
-			MessageBox.Show(this, "Result: {0}\r\n\r\n{1}".FormatWith(row.Result, row.Item.Error), row.Title);
+			Prompt.Notify("{0}\r\n\r\nResult: {1}\r\n{2}".FormatWith(row.Title, row.Result, row.Item.Error));
 		}
 
 		#endregion
