@@ -4,6 +4,7 @@ using System.Windows;
 using QuabeNix.Foundation;
 using QuabeNix.Foundation.Windows;
 using QuabeNix.Foundation.Windows.ActiveDirectory;
+using QuabeNix.Foundation.Windows.Updating;
 using QuabeNix.QuaneVik.Preferences;
 
 namespace QuabeNix.QuaneVik
@@ -38,6 +39,7 @@ namespace QuabeNix.QuaneVik
 			{
 				DispatcherUnhandledException += ErrorWindow.DispatcherUnhandledException;
 				UIApp.Initialize(this);
+				if (UpdateChecker.Current.IsAutoCheckEnabled) UpdateChecker.Current.Start();
 				ADLookup.DataProvider = new ADConnectionDataProvider();
 				ViewModel.Load();
 				_processor.Start();

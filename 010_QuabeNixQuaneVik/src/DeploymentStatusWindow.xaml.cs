@@ -11,6 +11,7 @@ using QuabeNix.Foundation;
 using QuabeNix.Foundation.Windows;
 using System.Collections.Generic;
 using System.IO;
+using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 
 namespace QuabeNix.QuaneVik
 {
