@@ -12,12 +12,8 @@ namespace QuabeNix.Foundation
 		public const int ERROR_FILE_NOT_FOUND = 2;
 		public const int ERROR_ACCESS_DENIED = 5;
 		public const int ERROR_BAD_NETPATH = 53;
-		public const int ERROR_SERVICE_ALREADY_RUNNING = 1056;
 		public const int ERROR_INVALID_SERVICE_ACCOUNT = 1057;
-		public const int ERROR_SERVICE_DOES_NOT_EXIST = 1060;
-		public const int ERROR_SERVICE_NOT_ACTIVE = 1062;
 		public const int ERROR_SERVICE_MARKED_FOR_DELETE = 1072;
-		public const int ERROR_SERVICE_EXISTS = 1073;
 		public const int ERROR_SESSION_CREDENTIAL_CONFLICT = 1219;
 		public const int ERROR_LOGON_FAILURE = 1326;
 		public const int ERROR_SHARING_VIOLATION = 32;
@@ -41,7 +37,6 @@ namespace QuabeNix.Foundation
 
 		public const int LOGON32_LOGON_INTERACTIVE = 2;
 		public const int LOGON32_LOGON_NETWORK = 3;
-		public const int LOGON32_LOGON_NEW_CREDENTIALS = 9;
 		public const int LOGON32_PROVIDER_DEFAULT = 0;
 
 		public const int TOKEN_QUERY = 0x8;
@@ -50,26 +45,15 @@ namespace QuabeNix.Foundation
 
 		public const int SC_MANAGER_CONNECT = 0x1;
 		public const int SC_MANAGER_CREATE_SERVICE = 0x2;
-		public const int SC_MANAGER_ALL_ACCESS = 0xF003F;
 
-		public const int SERVICE_QUERY_STATUS = 0x4;
-		public const int SERVICE_START = 0x10;
-		public const int SERVICE_STOP = 0x20;
-		public const int DELETE = 0x10000;
 		public const int SERVICE_ALL_ACCESS = 0xF01FF;
 
 		public const int SERVICE_WIN32_OWN_PROCESS = 0x10;
-		public const int SERVICE_AUTO_START = 0x2;
 		public const int SERVICE_DEMAND_START = 0x3;
-		public const int SERVICE_ERROR_IGNORE = 0x0;
 		public const int SERVICE_ERROR_NORMAL = 0x1;
-		public const uint SERVICE_NO_CHANGE = 0xFFFFFFFF;
 
 		public const int SERVICE_CONTROL_STOP = 0x1;
 		public const int SERVICE_STOPPED = 0x1;
-		public const int SERVICE_START_PENDING = 0x2;
-		public const int SERVICE_STOP_PENDING = 0x3;
-		public const int SERVICE_RUNNING = 0x4;
 
 		public const int CONNECT_TEMPORARY = 0x4;
 
@@ -188,9 +172,6 @@ namespace QuabeNix.Foundation
 
 		[DllImport( "advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true )]
 		public static extern IntPtr CreateService( IntPtr scManager, string serviceName, string displayName, int desiredAccess, int serviceType, int startType, int errorControl, string binaryPathName, string loadOrderGroup, int[] tagId, string dependencies, string serviceStartName, string password );
-
-		[DllImport( "advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true )]
-		public static extern IntPtr OpenService( IntPtr scManager, string serviceName, int desiredAccess );
 
 		[DllImport( "advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true )]
 		public static extern bool StartService( IntPtr service, int numServiceArgs, string[] serviceArgVectors );

@@ -119,23 +119,9 @@ namespace C1.WPF.Excel
             return !value.GetType().IsEnum && code >= TypeCode.SByte && code <= TypeCode.Decimal;
         }
 
-        /// <summary>The cell's value: null, text, a number, a boolean or a date.</summary>
+        /// <summary>Sets the cell's value: null, text, a number, a boolean or a date.</summary>
         public object Value
         {
-            get
-            {
-                switch (_cell.CellType)
-                {
-                    case CellType.String:
-                        return _cell.StringCellValue;
-                    case CellType.Boolean:
-                        return _cell.BooleanCellValue;
-                    case CellType.Numeric:
-                        return DateUtil.IsCellDateFormatted(_cell) ? (object)_cell.DateCellValue : _cell.NumericCellValue;
-                    default:
-                        return null;
-                }
-            }
             set
             {
                 if (value == null)

@@ -27,7 +27,7 @@ namespace QuabeNix.Foundation.Windows.Updating
         public string DownloadUrl { get; private set; }
 
         /// <summary>
-        /// Whether the application checks for updates when it starts (see <see cref="UIApp.Initialize" />).
+        /// Whether the application checks for updates when it starts (the program calls <see cref="Start" /> then).
         /// </summary>
         public bool IsAutoCheckEnabled
         {
