@@ -368,6 +368,7 @@ namespace QuabeNix.QuaneVik
 					PromptProImport(xml);
 
 					var installer = new Installer(xml);
+					installer.Id = Guid.NewGuid();
 					installer.FolderId = CurrentInstallerFolder.Id;
 					var item = new InstallerViewModel(CurrentInstallerFolder, installer);
 					item.Save();
