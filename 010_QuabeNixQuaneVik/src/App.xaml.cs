@@ -17,11 +17,6 @@ namespace QuabeNix.QuaneVik
 	{
 		private readonly MainProcessor _processor = new MainProcessor();
 
-		public App()
-		{
-			InitializeComponent();
-		}
-
 		// Gets the main window
 		public new static MainWindow MainWindow
 		{

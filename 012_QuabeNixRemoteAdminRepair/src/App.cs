@@ -9,11 +9,6 @@ namespace QuabeNix.RemoteAdminRepair
 {
 	public partial class App : Application
 	{
-		public App()
-		{
-			InitializeComponent();
-		}
-
 		public static String ComputerName { get; private set; }
 		public static SecureString Password { get; private set; }
 		public static String UserName { get; private set; }
