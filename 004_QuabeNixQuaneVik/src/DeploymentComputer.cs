@@ -9,7 +9,7 @@ namespace QuabeNix.QuaneVik {
       Name = name;
       Deployment = deployment;
       Runner = new RemoteRunner(Name, "QuaneVik");
-      Runner.Actions.Add(Deployment.Installer.Action as InstallerActionPackage);
+      Runner.Actions.Add(Deployment.Installer.Action as IRunnerAction);
       if (!Deployment.Authentication.UseCurrent) {
         Runner.UserName = Deployment.Authentication.UserName;
         Runner.Password = Deployment.Authentication.Password;

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using QuabeNix.Foundation;
+using QuabeNix.Runner;
 
 // ReSharper disable CheckNamespace
 // ReSharper disable UnusedMember.Global
 
 namespace QuabeNix.QuaneVik {
-  public class InstallerActionCommand : InstallerAction {
+  public class InstallerActionCommand : InstallerAction, IRunnerAction {
     public InstallerActionCommand() : base(InstallerActionType.Command) {
       Command = "";
       SuccessCodes = new HashSet<int>();
@@ -37,6 +38,17 @@ namespace QuabeNix.QuaneVik {
     public override InstallerAction Copy() {
       return new InstallerActionCommand(this);
     }
+
+    // A command runs on the target as it is: there are no files to copy.
+    void IRunnerAction.Copy(RemoteRunner target) { }
+
+    void IRunnerAction.Verify(RemoteRunner target) {
+      if (!SuccessCodes.Contains(target.ReturnCode)) throw new InstallerOtherException(target.Name, target.ReturnCode);
+    }
+
+    bool IRunnerAction.IgnoreError { get { return false; } }
+
+    string IRunnerAction.CommandText { get { return CommandLine; } }
 
     protected override IEnumerable<XElement> GetXml() {
       yield return new XElement("Command", Command);

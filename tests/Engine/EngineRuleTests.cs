@@ -68,5 +68,14 @@ namespace QuabeNix.Tests.Engine
             action.Verify(new RemoteRunner("pc1", "QuaneVik") { ReturnCode = 1 });
             Assert.Throws<InstallerOtherException>(() => action.Verify(new RemoteRunner("pc1", "QuaneVik") { ReturnCode = 3010 }));
         }
+
+        [Fact]
+        public void CommandAction_RunsThroughCmd_AndAcceptsOnlyItsSuccessCodes()
+        {
+            IRunnerAction action = new InstallerActionCommand { Command = "del x.txt", SuccessCodesText = "0,5" };
+            Assert.Equal("cmd.exe /c del x.txt", action.CommandText);
+            action.Verify(new RemoteRunner("pc1", "QuaneVik") { ReturnCode = 5 });
+            Assert.Throws<InstallerOtherException>(() => action.Verify(new RemoteRunner("pc1", "QuaneVik") { ReturnCode = 1 }));
+        }
     }
 }
