@@ -51,6 +51,10 @@ namespace QuabeNix.Runner
             var commandLine = File.ReadAllText(Path.Combine(folder, CommandFileName)).Trim();
             var end = commandLine.StartsWith("\"") ? commandLine.IndexOf('"', 1) + 1 : commandLine.IndexOf(' ');
             if (end <= 0) end = commandLine.Length;
+            // An unquoted name with spaces: the longest leading part that names a file in Files, as Windows resolves it
+            if (!commandLine.StartsWith("\""))
+                for (var cut = commandLine.Length; cut > end; cut = commandLine.LastIndexOf(' ', cut - 1))
+                    if (File.Exists(filesFolder + Path.DirectorySeparatorChar + commandLine.Substring(0, cut))) { end = cut; break; }
 
             var fileName = commandLine.Substring(0, end).Trim('"');
             if (File.Exists(Path.Combine(filesFolder, fileName))) fileName = Path.Combine(filesFolder, fileName);

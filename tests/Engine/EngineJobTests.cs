@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -177,6 +178,15 @@ namespace QuabeNix.Tests.Engine
             File.WriteAllText(Path.Combine(folder, "Command.txt"), "\"no such program\" /q");
             RunnerService.Run(folder, process => { });
             Assert.Equal("Error 2", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
+
+            // An exe package writes a file name with a space unquoted: the longest leading part naming a file in Files is run.
+            File.Delete(Path.Combine(folder, "ExitCode.txt"));
+            var program = Path.Combine(folder, "Files", "my tool.sh");
+            File.WriteAllText(program, "#!/bin/sh\nexit 9\n");
+            Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
+            File.WriteAllText(Path.Combine(folder, "Command.txt"), "my tool.sh /S");
+            RunnerService.Run(folder, process => { });
+            Assert.Equal("9", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
         }
 
         private sealed class BlockingAction : IRunnerAction
