@@ -18,7 +18,7 @@ namespace C1.WPF.DataGrid.Excel {
 					return CreateBindingColumnValueAccessor(boundColumn); // Use regular Binding if Column has Converter.
 				}
 
-				var pathComplexity = ExportUtils.GetBindingPathComplexity(boundColumn.Binding.Path.Path);
+				var pathComplexity = ExportUtils.GetBindingPathComplexity(boundColumn.Binding.Path != null ? boundColumn.Binding.Path.Path : null);
 				switch (pathComplexity) {
 					case ExportUtils.BindingPathComplexity.SingleProperty:
 					case ExportUtils.BindingPathComplexity.PropertyChain:
