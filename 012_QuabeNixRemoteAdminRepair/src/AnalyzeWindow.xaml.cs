@@ -73,6 +73,10 @@ namespace QuabeNix.RemoteAdminRepair
 
 		void Worker_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
 		{
+			if (e.Error != null)
+			{
+				Prompt.Warning("Error analyzing the computer", e.Error);
+			}
 			Close();
 		}
 		#endregion

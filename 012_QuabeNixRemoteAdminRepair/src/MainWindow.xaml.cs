@@ -113,6 +113,10 @@ namespace QuabeNix.RemoteAdminRepair
 		void RepairWorker_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
 		{
 			Cursor = null;
+			if (e.Error != null)
+			{
+				Prompt.Warning("Error repairing the computer", e.Error);
+			}
 
 			var failed = Repairs.GetFailedRepairs();
 			ShowItems(failed);
