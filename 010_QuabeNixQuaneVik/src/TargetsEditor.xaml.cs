@@ -181,10 +181,10 @@ namespace QuabeNix.QuaneVik
 			};
 			using (var process = Process.Start(info))
 			{
+				var error = process.StandardError.ReadToEndAsync(); // read both streams at once, so neither pipe fills and blocks BriroTro
 				var output = process.StandardOutput.ReadToEnd();
-				var error = process.StandardError.ReadToEnd();
 				process.WaitForExit();
-				if (process.ExitCode != 0) throw new InvalidOperationException(error.Trim('\uFEFF', ' ', '\r', '\n'));
+				if (process.ExitCode != 0) throw new InvalidOperationException(error.Result.Trim('\uFEFF', ' ', '\r', '\n'));
 				return XElement.Parse(output.TrimStart('\uFEFF'));
 			}
 		}
