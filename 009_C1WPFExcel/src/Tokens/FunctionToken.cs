@@ -154,12 +154,12 @@ namespace C1.WPF.Excel.Tokens
                 case 31: return new FuncItem(fi, "MID", true, ParamClassType.Value, 3, ParamClassType.Value);
                 case 32: return new FuncItem(fi, "LEN", true, ParamClassType.Value, 1, ParamClassType.Value);
                 case 33: return new FuncItem(fi, "VALUE", ParamClassType.Value, 1, ParamClassType.Value);
-                case 34: return new FuncItem(fi, "TRUE", ParamClassType.Value, 1, ParamClassType.Value);
-                case 35: return new FuncItem(fi, "FALSE", ParamClassType.Value, 1, ParamClassType.Value);
+                case 34: return new FuncItem(fi, "TRUE", ParamClassType.Value, 0, ParamClassType.None);
+                case 35: return new FuncItem(fi, "FALSE", ParamClassType.Value, 0, ParamClassType.None);
                 case 36: return new FuncItem(fi, "AND", ParamClassType.Value, -1, ParamClassType.Ref);
                 case 37: return new FuncItem(fi, "OR", ParamClassType.Value, -1, ParamClassType.Ref);
                 case 38: return new FuncItem(fi, "NOT", ParamClassType.Value, 1, ParamClassType.Value);
-                case 39: return new FuncItem(fi, "MOD", ParamClassType.Value, 1, ParamClassType.Value);
+                case 39: return new FuncItem(fi, "MOD", ParamClassType.Value, 2, ParamClassType.Value);
                 case 40: return new FuncItem(fi, "DCOUNT", ParamClassType.Value, 3, ParamClassType.Ref);
                 case 41: return new FuncItem(fi, "DSUM", ParamClassType.Value, 3, ParamClassType.Ref);
                 case 42: return new FuncItem(fi, "DAVERAGE", ParamClassType.Value, 3, ParamClassType.Ref);
@@ -182,7 +182,7 @@ namespace C1.WPF.Excel.Tokens
                 case 60: return new FuncItem(fi, "RATE", ParamClassType.Value, -1, ParamClassType.Value);
                 case 61: return new FuncItem(fi, "MIRR", ParamClassType.Value, 3, ParamClassType.Value);
                 case 62: return new FuncItem(fi, "IRR", ParamClassType.Value, -1, ParamClassType.Ref);
-                case 63: return new FuncItem(fi, "RAND", ParamClassType.Value, 1, ParamClassType.Ref);
+                case 63: return new FuncItem(fi, "RAND", ParamClassType.Value, 0, ParamClassType.None);
                 case 64: return new FuncItem(fi, "MATCH", ParamClassType.Value, -1, ParamClassType.Ref);
                 case 65: return new FuncItem(fi, "DATE", ParamClassType.Value, 3, ParamClassType.Value);
                 case 66: return new FuncItem(fi, "TIME", ParamClassType.Value, 3, ParamClassType.Value);
@@ -193,7 +193,7 @@ namespace C1.WPF.Excel.Tokens
                 case 71: return new FuncItem(fi, "HOUR", ParamClassType.Value, 1, ParamClassType.Value);
                 case 72: return new FuncItem(fi, "MINUTE", ParamClassType.Value, 1, ParamClassType.Value);
                 case 73: return new FuncItem(fi, "SECOND", ParamClassType.Value, 1, ParamClassType.Value);
-                case 74: return new FuncItem(fi, "NOW", ParamClassType.Value, 1, ParamClassType.Ref);  // volatile
+                case 74: return new FuncItem(fi, "NOW", ParamClassType.Value, 0, ParamClassType.None);  // volatile
                 case 75: return new FuncItem(fi, "AREAS", ParamClassType.Value, 1, ParamClassType.Ref);
                 case 76: return new FuncItem(fi, "ROWS", ParamClassType.Value, 1, ParamClassType.Ref);
                 case 77: return new FuncItem(fi, "COLUMNS", ParamClassType.Value, 1, ParamClassType.Ref);
@@ -244,7 +244,7 @@ namespace C1.WPF.Excel.Tokens
                 case 122: return new FuncItem(fi, "NAMES", ParamClassType.Ref, 0, ParamClassType.None);
                 case 123: return new FuncItem(fi, "DIRECTORY", true, ParamClassType.Value, 0, ParamClassType.None); // macro function
                 case 124: return new FuncItem(fi, "FIND", ParamClassType.Value, -1, ParamClassType.Value);
-                case 125: return new FuncItem(fi, "CELL", ParamClassType.Value, 2, new ParamClassType[] { ParamClassType.Value, ParamClassType.Ref });
+                case 125: return new FuncItem(fi, "CELL", ParamClassType.Value, -1, new ParamClassType[] { ParamClassType.Value, ParamClassType.Ref });
                 case 126: return new FuncItem(fi, "ISERR", ParamClassType.Value, 1, ParamClassType.Value);
                 case 127: return new FuncItem(fi, "ISTEXT", ParamClassType.Value, 1, ParamClassType.Value);
                 case 128: return new FuncItem(fi, "ISNUMBER", ParamClassType.Value, 1, ParamClassType.Value);
@@ -262,8 +262,8 @@ namespace C1.WPF.Excel.Tokens
                 case 140: return new FuncItem(fi, "DATEVALUE", ParamClassType.Value, 1, ParamClassType.Value);
                 case 141: return new FuncItem(fi, "TIMEVALUE", ParamClassType.Value, 1, ParamClassType.Value);
                 case 142: return new FuncItem(fi, "SLN", ParamClassType.Value, 3, ParamClassType.Value);
-                case 143: return new FuncItem(fi, "SYD", ParamClassType.Value, 1, ParamClassType.Value);
-                case 144: return new FuncItem(fi, "DDB", ParamClassType.Value, 1, ParamClassType.Value);
+                case 143: return new FuncItem(fi, "SYD", ParamClassType.Value, 4, ParamClassType.Value);
+                case 144: return new FuncItem(fi, "DDB", ParamClassType.Value, -1, ParamClassType.Value);
                 case 145: return new FuncItem(fi, "GETDEF", ParamClassType.Value, 1, ParamClassType.Value); // macro function
                 case 146: return new FuncItem(fi, "REFTEXT", ParamClassType.Value, 1, ParamClassType.Value);
                 case 147: return new FuncItem(fi, "TEXTREF", ParamClassType.Value, 1, ParamClassType.Value);
@@ -322,20 +322,20 @@ namespace C1.WPF.Excel.Tokens
                 case 204: return new FuncItem(fi, "USDOLLAR", ParamClassType.Value, -1, ParamClassType.Value);
                 case 205: return new FuncItem(fi, "FINDB", ParamClassType.Value, -1, ParamClassType.Value);
                 case 206: return new FuncItem(fi, "SEARCHB", ParamClassType.Value, -1, ParamClassType.Value);
-                case 207: return new FuncItem(fi, "REPLACEB", ParamClassType.Value, 3, ParamClassType.Value);
-                case 208: return new FuncItem(fi, "LEFTB", ParamClassType.Value, 1, ParamClassType.Value);
-                case 209: return new FuncItem(fi, "RIGHTB", ParamClassType.Value, 2, ParamClassType.Value);
-                case 210: return new FuncItem(fi, "MIDB", ParamClassType.Value, 2, ParamClassType.Value);
+                case 207: return new FuncItem(fi, "REPLACEB", ParamClassType.Value, 4, ParamClassType.Value);
+                case 208: return new FuncItem(fi, "LEFTB", ParamClassType.Value, -1, ParamClassType.Value);
+                case 209: return new FuncItem(fi, "RIGHTB", ParamClassType.Value, -1, ParamClassType.Value);
+                case 210: return new FuncItem(fi, "MIDB", ParamClassType.Value, 3, ParamClassType.Value);
                 case 211: return new FuncItem(fi, "LENB", ParamClassType.Value, 1, ParamClassType.Value);
-                case 212: return new FuncItem(fi, "ROUNDUP", ParamClassType.Value, 1, ParamClassType.Value);
-                case 213: return new FuncItem(fi, "ROUNDDOWN", ParamClassType.Value, -1, ParamClassType.Ref);
-                case 214: return new FuncItem(fi, "ASC", ParamClassType.Value, -1, ParamClassType.Value);
-                case 215: return new FuncItem(fi, "DBCS", ParamClassType.Value, -2, ParamClassType.Value);
+                case 212: return new FuncItem(fi, "ROUNDUP", ParamClassType.Value, 2, ParamClassType.Value);
+                case 213: return new FuncItem(fi, "ROUNDDOWN", ParamClassType.Value, 2, ParamClassType.Value);
+                case 214: return new FuncItem(fi, "ASC", ParamClassType.Value, 1, ParamClassType.Value);
+                case 215: return new FuncItem(fi, "DBCS", ParamClassType.Value, 1, ParamClassType.Value);
                 case 216: return new FuncItem(fi, "RANK", ParamClassType.Value, -2, ParamClassType.Value);
                     // functions from 217 to 218 are obsolete.
                 case 219: return new FuncItem(fi, "ADDRESS", ParamClassType.Value, -1, ParamClassType.Value);
                 case 220: return new FuncItem(fi, "DAYS360", ParamClassType.Value, -2, ParamClassType.Value);
-                case 221: return new FuncItem(fi, "TODAY", ParamClassType.Value, 1, ParamClassType.Ref);	// volatile
+                case 221: return new FuncItem(fi, "TODAY", ParamClassType.Value, 0, ParamClassType.None);	// volatile
                 case 222: return new FuncItem(fi, "VDB", ParamClassType.Value, -1, ParamClassType.Value);
                     // functions from 223 to 226 are obsolete.
                 case 227: return new FuncItem(fi, "MEDIAN", ParamClassType.Value, -1, ParamClassType.Ref);
@@ -355,7 +355,7 @@ namespace C1.WPF.Excel.Tokens
                 case 241: return new FuncItem(fi, "FORMULACONVERT", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 242: return new FuncItem(fi, "GETLINKINFO", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 243: return new FuncItem(fi, "TEXTBOX", ParamClassType.Value, -2, ParamClassType.Value); // macro function
-                case 244: return new FuncItem(fi, "INFO", ParamClassType.Value, 2, ParamClassType.Value);
+                case 244: return new FuncItem(fi, "INFO", ParamClassType.Value, 1, ParamClassType.Value);
                 case 245: return new FuncItem(fi, "GROUP", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 246: return new FuncItem(fi, "GETOBJECT", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 247: return new FuncItem(fi, "DB", ParamClassType.Value, -2, ParamClassType.Value); // macro function
@@ -373,7 +373,7 @@ namespace C1.WPF.Excel.Tokens
                 case 258: return new FuncItem(fi, "GETTOOLBAR", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 259: return new FuncItem(fi, "GETTOOL", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 260: return new FuncItem(fi, "SPELLINGCHECK", ParamClassType.Value, -2, ParamClassType.Value); // macro function
-                case 261: return new FuncItem(fi, "ERRORTYPE", ParamClassType.Value, -2, ParamClassType.Value); // macro function
+                case 261: return new FuncItem(fi, "ERRORTYPE", ParamClassType.Value, 1, ParamClassType.Value);
                 case 262: return new FuncItem(fi, "APPTITLE", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 263: return new FuncItem(fi, "WINDOWTITLE", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 264: return new FuncItem(fi, "SAVETOOLBAR", ParamClassType.Value, -2, ParamClassType.Value); // macro function
@@ -463,14 +463,14 @@ namespace C1.WPF.Excel.Tokens
                 case 348: return new FuncItem(fi, "SCENARIOGET", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 349: return new FuncItem(fi, "OPTIONSLISTSGET", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 350: return new FuncItem(fi, "ISPMT", ParamClassType.Value, 4, ParamClassType.Value);
-                case 351: return new FuncItem(fi, "DATEDIF", ParamClassType.Value, -2, ParamClassType.Value);
+                case 351: return new FuncItem(fi, "DATEDIF", ParamClassType.Value, 3, ParamClassType.Value);
                 case 352: return new FuncItem(fi, "DATESTRING", ParamClassType.Value, 1, ParamClassType.Value);
-                case 353: return new FuncItem(fi, "NUMBERSTRING", ParamClassType.Value, -2, ParamClassType.Value);
+                case 353: return new FuncItem(fi, "NUMBERSTRING", ParamClassType.Value, 2, ParamClassType.Value);
                 case 354: return new FuncItem(fi, "ROMAN", ParamClassType.Value, -1, ParamClassType.Value);
                 case 355: return new FuncItem(fi, "OPENDIALOG", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 356: return new FuncItem(fi, "SAVEDIALOG", ParamClassType.Value, -2, ParamClassType.Value); // macro function
                 case 357: return new FuncItem(fi, "VIEWGET", ParamClassType.Value, -2, ParamClassType.Value); // macro function
-                case 358: return new FuncItem(fi, "GETPIVOTDATA", ParamClassType.Value, 2, ParamClassType.Value);
+                case 358: return new FuncItem(fi, "GETPIVOTDATA", ParamClassType.Value, -1, ParamClassType.Value);
                 case 359: return new FuncItem(fi, "HYPERLINK", ParamClassType.Value, -1, ParamClassType.Value);
                 case 360: return new FuncItem(fi, "PHONETIC", ParamClassType.Value, 1, ParamClassType.Ref);
                 case 361: return new FuncItem(fi, "AVERAGEA", ParamClassType.Value, -1, ParamClassType.Ref);
@@ -486,7 +486,7 @@ namespace C1.WPF.Excel.Tokens
                 case 9002: return new FuncItem(fi, "AVERAGEIF", true, ParamClassType.Value, -3, ParamClassType.Value);
                 case 9003: return new FuncItem(fi, "AVERAGEIFS", true, ParamClassType.Value, -3, ParamClassType.Value);
                 case 9004: return new FuncItem(fi, "SUMIFS", true, ParamClassType.Value, -1, ParamClassType.Value);
-                case 9005: return new FuncItem(fi, "COUNTIFS", true, ParamClassType.Value, 2, ParamClassType.Value);
+                case 9005: return new FuncItem(fi, "COUNTIFS", true, ParamClassType.Value, -1, ParamClassType.Value);
             }
             return FuncItem.Empty;
         }
