@@ -176,7 +176,7 @@ namespace C1.WPF.Excel.Tokens
 				}
 				if ((_options & TokenAttributes.Sum) == TokenAttributes.Sum)
 				{
-					return 9;
+					return 1;
 				}
 				if ((_options & TokenAttributes.Assignment) == TokenAttributes.Assignment)
 				{
