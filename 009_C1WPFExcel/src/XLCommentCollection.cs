@@ -141,8 +141,9 @@ namespace C1.WPF.Excel
 
         foreach (XLComment com in picesToRemoved)
         {
+          if (_list.IndexOf(com) < index)
+            index--;
           _list.Remove(com);
-          index--;
         }
       }
 
@@ -160,7 +161,7 @@ namespace C1.WPF.Excel
 
       foreach (XLComment c in this)
       {
-        result._list.Add(c.Clone());
+        result._list.Add(c.Clone(sheet));
       }
 
       return result;
