@@ -119,7 +119,7 @@ namespace C1.WPF.Excel
 			short grbit = br.ReadInt16();
 			br.ReadInt16();
 			short bls = br.ReadInt16();
-			br.ReadInt16();
+			_fs = (XLFontScript)br.ReadInt16();
 			byte uls = br.ReadByte();
 			br.ReadByte();
 			br.ReadByte();
@@ -195,7 +195,7 @@ namespace C1.WPF.Excel
 		/// <returns>Hash code for the <see cref="XLFont"/> object.</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return (FontName ?? string.Empty).GetHashCode() ^ FontSize.GetHashCode() ^ (int)_ff ^ ((int)_us << 8) ^ ((int)_fs << 16) ^ Color.GetHashCode();
 		}
 		/// <summary>
 		/// Determines whether the specified <see cref="XLFont"/> is equivalent 
