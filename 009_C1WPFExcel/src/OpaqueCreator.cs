@@ -583,7 +583,8 @@ namespace C1.WPF.Excel
 				{
                     int startload = (int)bw.BaseStream.Position;
                     ImageFormat imgf = OpenXmlWriter.GetBaseImageFormat(img);
-                    byte[] buf = ImageToBuffer(img, imgf);
+                    // GetBlipType declares BMP and GIF pictures as PNG
+                    byte[] buf = ImageToBuffer(img, imgf == ImageFormat.Bmp || imgf == ImageFormat.Gif ? ImageFormat.Png : imgf);
 
                     int deflateLength = buf.Length;
                     int rawLength = buf.Length;
@@ -894,7 +895,7 @@ namespace C1.WPF.Excel
 					w.Write(Encoding.Unicode.GetBytes(_shape.Name)); // Shape Name
 					w.Write((ushort)0);
 				}
-				if (_shape.Description != string.Empty)
+				if (!extended && _shape.Description != string.Empty)
 				{
 					w.Write(Encoding.Unicode.GetBytes(_shape.Description)); // wzDescription
 					w.Write((ushort)0);
@@ -1008,7 +1009,7 @@ namespace C1.WPF.Excel
             else if (imgf == ImageFormat.Jpeg)
                 encoder = new JpegBitmapEncoder();
             else
-                encoder = new BmpBitmapEncoder();
+                encoder = new PngBitmapEncoder();
 
             using (MemoryStream s = new MemoryStream())
             {
