@@ -148,14 +148,24 @@ namespace C1.WPF.Excel
 							}
 						case BiffCode.IMDATA:
 							{
-								br.ReadInt16();
+								short cf = br.ReadInt16(); // format: 0x9 bitmap (BITMAPCOREINFO), 0x2 metafile, 0xE native
 								br.ReadInt16();
 								int length = br.ReadInt32();
 								WriteableBitmap img = null;
 								byte[] buffer = br.ReadBytes(length);
-								using (MemoryStream mstream = new MemoryStream(buffer))
+								if (cf == 0x9) // there is no decoder here for the other formats
+								using (MemoryStream mstream = new MemoryStream())
 								{
-									PngBitmapDecoder decoder = new PngBitmapDecoder(mstream,BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+									// BMP file header ahead of the BITMAPCOREINFO, whose palette has 3-byte entries up to 8 bits per pixel
+									int bits = buffer[10] + (buffer[11] << 8);
+									BinaryWriter bw = new BinaryWriter(mstream);
+									bw.Write((ushort)0x4D42); // "BM"
+									bw.Write(14 + length);
+									bw.Write(0);
+									bw.Write(14 + 12 + (bits <= 8 ? 3 << bits : 0));
+									bw.Write(buffer);
+									mstream.Position = 0;
+									BmpBitmapDecoder decoder = new BmpBitmapDecoder(mstream,BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
 									img = new WriteableBitmap(decoder.Frames[0]);
 								}
 								if (img != null)
@@ -379,8 +389,12 @@ namespace C1.WPF.Excel
 					}
 					stream.Write(buf, 0, buf.Length);
 					stream.Position = 0;
-					PngBitmapDecoder decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-					WriteableBitmap img = new WriteableBitmap(decoder.Frames[0]);
+					WriteableBitmap img = null;
+					if (dataFormat != ImageFormat.Emf && dataFormat != ImageFormat.Wmf) // there is no metafile decoder here
+					{
+						BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+						img = new WriteableBitmap(decoder.Frames[0]);
+					}
 					retVal = true;
 					// If we met XL not generated the Drawing record then the Shape can be empty.
 					if (img != null)
