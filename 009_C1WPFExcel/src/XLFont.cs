@@ -141,8 +141,10 @@ namespace C1.WPF.Excel
 				{
 					case 2:
 					case 3: _us = XLUnderlineStyle.Double; break;
-					case 4: _us = XLUnderlineStyle.SingleAccounting; break;
-					case 8: _us = XLUnderlineStyle.DoubleAccounting; break;
+					case 4:
+					case 0x21: _us = XLUnderlineStyle.SingleAccounting; break;
+					case 8:
+					case 0x22: _us = XLUnderlineStyle.DoubleAccounting; break;
 					default: _us = XLUnderlineStyle.Single; break;
 				}
 			}
@@ -236,7 +238,8 @@ namespace C1.WPF.Excel
 			short paletteIndex = XLStyle.IndexFromColor(_clr);
 			short boldStyle = (short)(this.Bold ? 700 : 400);
 			short subsuper = (short)this.Script;
-			byte t = (byte)this._us;
+			// FONT record underline: 0x01 single, 0x02 double, 0x21 single accounting, 0x22 double accounting
+			byte t = (byte)(_us == XLUnderlineStyle.Double ? 0x02 : _us == XLUnderlineStyle.SingleAccounting ? 0x21 : _us == XLUnderlineStyle.DoubleAccounting ? 0x22 : (int)_us);
 			byte nFamily = 0;
 			byte nCharSet = 0;
 
