@@ -119,7 +119,7 @@ namespace C1.WPF.Excel
 			short grbit = br.ReadInt16();
 			br.ReadInt16();
 			short bls = br.ReadInt16();
-			br.ReadInt16();
+			_fs = (XLFontScript)br.ReadInt16();
 			byte uls = br.ReadByte();
 			br.ReadByte();
 			br.ReadByte();
@@ -141,8 +141,10 @@ namespace C1.WPF.Excel
 				{
 					case 2:
 					case 3: _us = XLUnderlineStyle.Double; break;
-					case 4: _us = XLUnderlineStyle.SingleAccounting; break;
-					case 8: _us = XLUnderlineStyle.DoubleAccounting; break;
+					case 4:
+					case 0x21: _us = XLUnderlineStyle.SingleAccounting; break;
+					case 8:
+					case 0x22: _us = XLUnderlineStyle.DoubleAccounting; break;
 					default: _us = XLUnderlineStyle.Single; break;
 				}
 			}
@@ -195,7 +197,7 @@ namespace C1.WPF.Excel
 		/// <returns>Hash code for the <see cref="XLFont"/> object.</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return (FontName ?? string.Empty).GetHashCode() ^ FontSize.GetHashCode() ^ (int)_ff ^ ((int)_us << 8) ^ ((int)_fs << 16) ^ Color.GetHashCode();
 		}
 		/// <summary>
 		/// Determines whether the specified <see cref="XLFont"/> is equivalent 
@@ -236,7 +238,8 @@ namespace C1.WPF.Excel
 			short paletteIndex = XLStyle.IndexFromColor(_clr);
 			short boldStyle = (short)(this.Bold ? 700 : 400);
 			short subsuper = (short)this.Script;
-			byte t = (byte)this._us;
+			// FONT record underline: 0x01 single, 0x02 double, 0x21 single accounting, 0x22 double accounting
+			byte t = (byte)(_us == XLUnderlineStyle.Double ? 0x02 : _us == XLUnderlineStyle.SingleAccounting ? 0x21 : _us == XLUnderlineStyle.DoubleAccounting ? 0x22 : (int)_us);
 			byte nFamily = 0;
 			byte nCharSet = 0;
 
