@@ -60,7 +60,6 @@ namespace QuabeNix.Foundation.Windows
             var copy = new Binding
             {
                 Path = binding.Path,
-                Source = binding.Source,
                 Converter = binding.Converter,
                 ConverterParameter = binding.ConverterParameter,
                 StringFormat = binding.StringFormat,
@@ -81,6 +80,9 @@ namespace QuabeNix.Foundation.Windows
                 BindingGroupName = binding.BindingGroupName,
                 AsyncState = binding.AsyncState
             };
+
+            if (binding.Source != null)
+                copy.Source = binding.Source;
 
             if (binding.RelativeSource != null)
                 copy.RelativeSource = binding.RelativeSource;
