@@ -133,8 +133,6 @@ namespace QuabeNix.Foundation.Windows
                 }
 
                 e.Handled = true;
-                e.Effects = DragDropEffects.None;
-                e.Handled = true;
             }
         }
 
