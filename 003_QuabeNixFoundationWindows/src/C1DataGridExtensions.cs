@@ -195,6 +195,7 @@ namespace QuabeNix.Foundation.Windows
         private static void AutoLoadColumns_Loaded(object sender, RoutedEventArgs e)
         {
             var grid = (C1DataGrid)sender;
+            grid.Loaded -= AutoLoadColumns_Loaded;
             grid.ReadColumnSettings(grid.GetParentSettings());
         }
 
@@ -441,11 +442,11 @@ namespace QuabeNix.Foundation.Windows
             {
                 var name = "{0}.Printable".FormatWith(column.Name);
                 column.SetIsPrintable(settings.ReadBoolean(name, column.GetIsPrintable()));
-                PrintingExtensions.IsPrintableChanged += (d, e) =>
+                DependencyPropertyChangedEventHandler printableChanged = (d, e) =>
                 {
                     var item = d as DataGridColumn;
 
-                    if ((item != null) && grid.Columns.Contains(item))
+                    if ((item == column) && grid.Columns.Contains(item))
                     {
                         var isPrintable = e.NewValue.MakeBool();
                         if (GetDefaultColumnSettings(grid).IsPrintable[item] == isPrintable)
@@ -457,6 +458,13 @@ namespace QuabeNix.Foundation.Windows
                             settings.WriteBoolean(name, isPrintable);
                         }
                     }
+                };
+                PrintingExtensions.IsPrintableChanged += printableChanged;
+                grid.Unloaded += (sender, e) => PrintingExtensions.IsPrintableChanged -= printableChanged;
+                grid.Loaded += (sender, e) =>
+                {
+                    PrintingExtensions.IsPrintableChanged -= printableChanged;
+                    PrintingExtensions.IsPrintableChanged += printableChanged;
                 };
             }
         }
