@@ -84,8 +84,7 @@ public abstract class UIRegistrySettings : RegistrySettings
             var columnSetting = new UISettings(listViewSettings, columnName);
 
             var currentIndex = grid.Columns.IndexOf(column);
-            var savedIndex = columnSetting.ReadInt("index", currentIndex);
-            columnIndexes[column] = savedIndex;
+            columnIndexes[column] = currentIndex;
 
             columnSettings[column] = columnSetting;
             columnOriginalWidth[column] = column.ActualWidth.MakeInt();
