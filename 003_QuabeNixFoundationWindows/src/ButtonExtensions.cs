@@ -30,6 +30,7 @@ namespace QuabeNix.Foundation.Windows {
             } else {
                 button.Checked -= button_Checked;
                 button.Unloaded -= button_Unloaded;
+                button.Loaded -= button_Loaded;
             }
         }
 
@@ -57,6 +58,14 @@ namespace QuabeNix.Foundation.Windows {
             var button = (ToggleButton)sender;
             button.Checked -= button_Checked;
             button.Unloaded -= button_Unloaded;
+            button.Loaded += button_Loaded;
+        }
+
+        private static void button_Loaded(object sender, RoutedEventArgs e) {
+            var button = (ToggleButton)sender;
+            button.Loaded -= button_Loaded;
+            button.Checked += button_Checked;
+            button.Unloaded += button_Unloaded;
         }
     }
 }
