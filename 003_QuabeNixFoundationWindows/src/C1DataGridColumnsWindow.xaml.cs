@@ -132,7 +132,7 @@ namespace QuabeNix.Foundation.Windows
         private void UpdateUI()
         {
             MoveUpButton.IsEnabled = List.SelectedIndex > 0;
-            MoveDownButton.IsEnabled = List.SelectedIndex < List.Items.Count - 1;
+            MoveDownButton.IsEnabled = List.SelectedIndex >= 0 && List.SelectedIndex < List.Items.Count - 1;
         }
     }
 }
