@@ -227,7 +227,7 @@ namespace QuabeNix.Foundation.Windows
         public bool ContainsNode(TreeListNode node)
         {
             if (ChildNodes.Contains(node)) return true;
-            return ChildNodes.Any(item => item.ContainsNode(node));
+            return ChildNodes.Any(item => item != null && item.ContainsNode(node));
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
