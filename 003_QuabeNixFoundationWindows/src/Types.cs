@@ -125,7 +125,10 @@ namespace QuabeNix.Foundation.Windows
 				switch (e.Action)
 				{
 					case NotifyCollectionChangedAction.Add:
-						target.AddRange(e.NewItems.Cast<TSource>().Select(converter));
+						for (var index = 0; index < e.NewItems.Count; index++)
+						{
+							target.Insert(e.NewStartingIndex + index, converter((TSource)e.NewItems[index]));
+						}
 						break;
 					case NotifyCollectionChangedAction.Remove:
 						for (var index = 0; index < e.OldItems.Count; index++)
@@ -147,8 +150,8 @@ namespace QuabeNix.Foundation.Windows
 						else
 						{
 							var item = target[e.OldStartingIndex];
-							target[e.OldStartingIndex] = target[e.NewStartingIndex];
-							target[e.NewStartingIndex] = item;
+							target.RemoveAt(e.OldStartingIndex);
+							target.Insert(e.NewStartingIndex, item);
 						}
 						break;
 					case NotifyCollectionChangedAction.Reset:
@@ -185,31 +188,51 @@ namespace QuabeNix.Foundation.Windows
 			{
 				throw new ArgumentException("INotifyCollectionChanged not implemented by source", "source");
 			}
+			// The target items converted from source items, so that a removed source item removes the very item added for it
+			var converted = new List<KeyValuePair<TSource, TTarget>>();
+			Func<TSource, TTarget> convert = item =>
+			{
+				var value = converter(item);
+				converted.Add(new KeyValuePair<TSource, TTarget>(item, value));
+				return value;
+			};
+			Func<TSource, TTarget> stored = item =>
+			{
+				var index = converted.FindIndex(pair => Equals(pair.Key, item));
+				if (index < 0)
+				{
+					return converter(item);
+				}
+				var value = converted[index].Value;
+				converted.RemoveAt(index);
+				return value;
+			};
 			collection.CollectionChanged += (sender, e) =>
 			{
 				switch (e.Action)
 				{
 					case NotifyCollectionChangedAction.Add:
-						target.AddRange(e.NewItems.Cast<TSource>().Select(converter));
+						target.AddRange(e.NewItems.Cast<TSource>().Select(convert));
 						break;
 					case NotifyCollectionChangedAction.Remove:
 						foreach (var item in e.OldItems)
 						{
-							target.Remove(converter((TSource)item));
+							target.Remove(stored((TSource)item));
 						}
 						break;
 					case NotifyCollectionChangedAction.Replace:
 						for (var index = 0; index < e.NewItems.Count; index++)
 						{
-							target.Remove(converter((TSource)e.OldItems[index]));
-							target.Add(converter((TSource)e.NewItems[index]));
+							target.Remove(stored((TSource)e.OldItems[index]));
+							target.Add(convert((TSource)e.NewItems[index]));
 						}
 						break;
 					case NotifyCollectionChangedAction.Move:
 						break;
 					case NotifyCollectionChangedAction.Reset:
 						target.Clear();
-						target.AddRange(source.Select(converter));
+						converted.Clear();
+						target.AddRange(source.Select(convert));
 						break;
 				}
 			};
@@ -436,7 +459,18 @@ namespace QuabeNix.Foundation.Windows
 		/// <returns>Returns the image source from the image.</returns>
 		public static System.Windows.Media.ImageSource XTImageSource(this System.Drawing.Bitmap image)
 		{
-			return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			var hBitmap = image.GetHbitmap();
+			try
+			{
+				return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			}
+			finally
+			{
+				DeleteObject(hBitmap);
+			}
 		}
+
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(System.IntPtr hObject);
 	}
 }
