@@ -21,7 +21,7 @@ namespace QuabeNix.BriroTro
                 {
                     Items.Add(new FilterGroup(tokens, info, false));
                 }
-                if (tokens.Count > 0)
+                else if (tokens.Count > 0)
                 {
                     Items.Add(new FilterItem(tokens, info));
                 }

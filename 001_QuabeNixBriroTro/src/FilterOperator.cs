@@ -117,7 +117,7 @@ namespace QuabeNix.BriroTro
 
         public static FilterOperator GetSiimpleFilterOperator(string type, string name)
         {
-            return Operators.FirstOrDefault(item => item.FieldType == type && item.Name == name);
+            return Operators.FirstOrDefault(item => item.FieldType == type && item.SimpleForm == name);
         }
 
         private static string ParseDateTime(string value)
@@ -265,7 +265,7 @@ namespace QuabeNix.BriroTro
             {
                 if (escape)
                 {
-                    if (c == '`' || c == '[' || c == ']')
+                    if (c == '`' || c == '[' || c == ']' || c == '\\')
                     {
                         result.Append('\\');
                     }
@@ -277,6 +277,10 @@ namespace QuabeNix.BriroTro
                     if (c == '`')
                     {
                         escape = true;
+                    }
+                    else if (c == '\\')
+                    {
+                        result.Append("\\\\");
                     }
                     else
                     {

@@ -28,6 +28,7 @@ insert into Computer values (1, 'PC1', 'Windows 10', 0, 8, '2024-05-01 10:00:00'
 insert into Computer values (2, 'PC2', 'Windows 11', 0, 4, '2024-06-01 10:00:00');
 insert into Computer values (3, 'SRV1', 'Windows Server 2019', 1, 32, '2024-06-02 10:00:00');
 insert into Computer values (4, 'pc3', 'Windows 10', 0, 16, null);
+insert into Computer values (5, 'LAB\PC5', 'Windows 10', 0, 2, null);
 insert into Software values (1, 'Office & Co');
 insert into Software values (2, '7-Zip');
 insert into Software values (4, null);
@@ -36,7 +37,9 @@ insert into CollectionComputer values (1, 1);
 insert into CollectionComputer values (1, 3);
 insert into Collection values (2, 'Small', null, 'Pelrilor.QuabeNix.DynamicCollection', 'Name <@ ''pc'' and (RAM > ''6'' or Software @ ''office'')', null, 0);
 insert into Collection values (3, 'Other', null, 'Pelrilor.QuabeNix.DynamicCollection', '(Server = ''yes'' or [Operating System] = ''windows 11'') and Collection != ''#1''', null, 0);
-insert into Collection values (4, 'Broken', 2, 'Pelrilor.QuabeNix.DynamicCollection', 'Colour = ''red''', null, 0);";
+insert into Collection values (4, 'Broken', 2, 'Pelrilor.QuabeNix.DynamicCollection', 'Colour = ''red''', null, 0);
+insert into Collection values (5, 'Groups', null, 'Pelrilor.QuabeNix.DynamicCollection', '((Name = ''PC1'')) or (Server = ''yes'')', null, 0);
+insert into Collection values (6, 'Lab', null, 'Pelrilor.QuabeNix.DynamicCollection', 'Name ~ ''lab\pc*''', null, 0);";
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -84,7 +87,9 @@ insert into Collection values (4, 'Broken', 2, 'Pelrilor.QuabeNix.DynamicCollect
                                       new XElement("Collection", new XAttribute("CollectionID", 1), new XAttribute("Name", "Static"), new XAttribute("ParentID", "")),
                                       new XElement("Collection", new XAttribute("CollectionID", 2), new XAttribute("Name", "Small"), new XAttribute("ParentID", "")),
                                       new XElement("Collection", new XAttribute("CollectionID", 3), new XAttribute("Name", "Other"), new XAttribute("ParentID", "")),
-                                      new XElement("Collection", new XAttribute("CollectionID", 4), new XAttribute("Name", "Broken"), new XAttribute("ParentID", "2"))).ToString(),
+                                      new XElement("Collection", new XAttribute("CollectionID", 4), new XAttribute("Name", "Broken"), new XAttribute("ParentID", "2")),
+                                      new XElement("Collection", new XAttribute("CollectionID", 5), new XAttribute("Name", "Groups"), new XAttribute("ParentID", "")),
+                                      new XElement("Collection", new XAttribute("CollectionID", 6), new XAttribute("Name", "Lab"), new XAttribute("ParentID", ""))).ToString(),
                          result.Out);
         }
 
@@ -103,6 +108,14 @@ insert into Collection values (4, 'Broken', 2, 'Pelrilor.QuabeNix.DynamicCollect
             Assert.Equal(Computers("PC1", "pc3"), Run("getcomputers", "2").Out);
             // A boolean, a bracketed field name compared without case, and "not member of" collection #1.
             Assert.Equal(Computers("PC2"), Run("getcomputers", "3").Out);
+        }
+
+        [Fact]
+        public void GetComputers_NestedGroupAndGroupsInSequenceOrBackslashInMatch()
+        {
+            Assert.Equal((0, Computers("PC1", "SRV1"), ""), Run("getcomputers", "5"));
+            // "~" matches a wildcard pattern: the backslash is a plain character.
+            Assert.Equal((0, Computers("LAB\\PC5"), ""), Run("getcomputers", "6"));
         }
 
         [Fact]
