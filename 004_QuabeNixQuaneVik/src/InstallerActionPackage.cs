@@ -71,7 +71,7 @@ namespace QuabeNix.QuaneVik
                     case PackageKind.Reg:
                         return "regedit.exe";
                     default:
-                        return "{0}".FormatWith(this.FileName.TryGetFileName());
+                        return "\"{0}\"".FormatWith(this.FileName.TryGetFileName());
                 }
             }
         }

@@ -73,6 +73,8 @@ namespace QuabeNix.Runner
                     started(process);
                     process.WaitForExit();
                     result = process.ExitCode.ToString();
+                    // The command has ended: a stop request must not find the process once it is disposed
+                    started(null);
                 }
             }
             catch (Win32Exception ex)

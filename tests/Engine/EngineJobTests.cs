@@ -171,22 +171,28 @@ namespace QuabeNix.Tests.Engine
             Directory.CreateDirectory(Path.Combine(folder, "Files"));
             File.WriteAllText(Path.Combine(folder, "Files", "run.sh"), "exit 7\n");
             File.WriteAllText(Path.Combine(folder, "Command.txt"), "sh run.sh");
-            RunnerService.Run(folder, process => { });
+            Process held = null;
+            RunnerService.Run(folder, process => held = process);
             Assert.Equal("7", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
+            // What a stop request would find once the command has ended: no (disposed) process.
+            Assert.Null(held);
 
             File.Delete(Path.Combine(folder, "ExitCode.txt"));
             File.WriteAllText(Path.Combine(folder, "Command.txt"), "\"no such program\" /q");
             RunnerService.Run(folder, process => { });
             Assert.Equal("Error 2", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
 
-            // An exe package writes a file name with a space unquoted: the longest leading part naming a file in Files is run.
-            File.Delete(Path.Combine(folder, "ExitCode.txt"));
+            // A file name with a space unquoted: the longest leading part naming a file in Files is run; quoted, as a package writes it.
             var program = Path.Combine(folder, "Files", "my tool.sh");
             File.WriteAllText(program, "#!/bin/sh\nexit 9\n");
             Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
-            File.WriteAllText(Path.Combine(folder, "Command.txt"), "my tool.sh /S");
-            RunnerService.Run(folder, process => { });
-            Assert.Equal("9", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
+            foreach (var command in new[] { "my tool.sh /S", ((IRunnerAction)new InstallerActionPackage { FileName = program, Parameters = "/S" }).CommandText })
+            {
+                File.Delete(Path.Combine(folder, "ExitCode.txt"));
+                File.WriteAllText(Path.Combine(folder, "Command.txt"), command);
+                RunnerService.Run(folder, process => { });
+                Assert.Equal("9", File.ReadAllText(Path.Combine(folder, "ExitCode.txt")));
+            }
         }
 
         private sealed class BlockingAction : IRunnerAction

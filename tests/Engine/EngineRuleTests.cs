@@ -20,8 +20,8 @@ namespace QuabeNix.Tests.Engine
         [InlineData(@"C:\Packages\x.vbs", MsiOperation.Install, MsiRestart.Never, "cscript.exe //b \"x.vbs\" P")]
         [InlineData(@"C:\Packages\x.ps1", MsiOperation.Install, MsiRestart.Never, "powershell.exe -NoLogo -NonInteractive -File \"x.ps1\" P")]
         [InlineData(@"C:\Packages\x.reg", MsiOperation.Install, MsiRestart.Never, "regedit.exe /s \"x.reg\"")]
-        [InlineData(@"C:\Packages\setup.exe", MsiOperation.Install, MsiRestart.Never, "setup.exe P")]
-        [InlineData(@"C:\Packages\tool.xyz", MsiOperation.Install, MsiRestart.Never, "tool.xyz P")]
+        [InlineData(@"C:\Packages\setup.exe", MsiOperation.Install, MsiRestart.Never, "\"setup.exe\" P")]
+        [InlineData(@"C:\Packages\my tool.xyz", MsiOperation.Install, MsiRestart.Never, "\"my tool.xyz\" P")]
         public void CommandLine_ForEachKindAndOption(string fileName, MsiOperation operation, MsiRestart restart, string expected)
         {
             var action = new InstallerActionPackage { FileName = fileName, MsiOperation = operation, MsiRestart = restart, Parameters = "P" };
