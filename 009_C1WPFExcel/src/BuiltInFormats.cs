@@ -7,9 +7,9 @@ namespace C1.WPF.Excel
     internal class BuiltInFormats
     {
         private static IDictionary _formats;
-        private static string[] _htEraGgg = new string[] { "明治", "大正", "昭和", "平成" };
-        private static string[] _htEraGg = new string[] { "明", "大", "昭", "平" };
-        private static string[] _htEraG = new string[] { "'M'", "'T'", "'S'", "'H'" };
+        private static string[] _htEraGgg = new string[] { "明治", "大正", "昭和", "平成", "令和" };
+        private static string[] _htEraGg = new string[] { "明", "大", "昭", "平", "令" };
+        private static string[] _htEraG = new string[] { "'M'", "'T'", "'S'", "'H'", "'R'" };
         private static System.DateTime _minJpDate = new System.DateTime(0x74c, 9, 8);
         private static Calendar _jpCalendar;
 
