@@ -87,12 +87,18 @@ namespace C1.WPF.Excel
 			if (BracketValue(cellRef.Substring(index), out relativeCol))
 				relativeCol += col;
 			else
+			{
 				sb.Append('$');
+				relativeCol--;
+			}
 			sb.Append(ColumnToString(relativeCol));
 			if (BracketValue(cellRef.Substring(1, index - 1), out relativeRow))
 				relativeRow += row;
 			else
+			{
 				sb.Append('$');
+				relativeRow--;
+			}
 			sb.Append(relativeRow + 1);
 			return sb.ToString();
 		}
@@ -108,7 +114,7 @@ namespace C1.WPF.Excel
 			if (_rowRef == XLReferenceType.Relative)
 			{
 				sb.Append('[');
-				int deltaR = row - _row;
+				int deltaR = _row - row;
 				if (deltaR != 0)
 					sb.Append(deltaR);
 				sb.Append(']');
@@ -122,7 +128,7 @@ namespace C1.WPF.Excel
 			if (_colRef == XLReferenceType.Relative)
 			{
 				sb.Append('[');
-				int deltaC = col - _col;
+				int deltaC = _col - col;
 				if (deltaC != 0)
 					sb.Append(deltaC);
 				sb.Append(']');
@@ -181,7 +187,7 @@ namespace C1.WPF.Excel
 				hasBracket = true;
 				s = s.Substring(1, s.Length - 2);
 			}
-			n = Convert.ToInt32(s);
+			n = s.Length > 0 ? Convert.ToInt32(s) : 0;
 			return hasBracket;
 		}
 
