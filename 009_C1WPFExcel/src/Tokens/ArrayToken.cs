@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -8,7 +9,7 @@ namespace C1.WPF.Excel.Tokens
 {
 	internal class ArrayToken : OperandToken
 	{
-		private static Regex _rxNumeric = new Regex(@"([-0-9.]+)", RegexOptions.Singleline);
+		private static Regex _rxNumeric = new Regex(@"^-?([0-9]+\.?[0-9]*|\.[0-9]+)$", RegexOptions.Singleline);
 
 		private List<object> _list;
 
@@ -93,7 +94,7 @@ namespace C1.WPF.Excel.Tokens
 			}
 			if (_rxNumeric.IsMatch(text))
 			{
-				_list.Add(Convert.ToDouble(text));
+				_list.Add(Convert.ToDouble(text, CultureInfo.InvariantCulture));
 				return;
 			}
 			if (text.Equals("NULL"))
