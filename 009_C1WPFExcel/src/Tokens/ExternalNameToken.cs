@@ -36,7 +36,7 @@ namespace C1.WPF.Excel.Tokens
 			get
 			{
 				List<XLSheet> sheets = new List<XLSheet>();
-				if (SheetIndex >= 0 && SheetIndex < Book.Sheets.Count)
+				if (SheetIndex >= 0 && SheetIndex < Book._extSheets.Count)
 				{
 					// get the first/last sheet based on the extern counter
 					BiffExtSheet biffSheet = Book._extSheets[SheetIndex];
