@@ -43,7 +43,7 @@ namespace C1.WPF.Excel.Tokens
         public override void Read(BinaryReader br)
         {
             base.Read(br);
-            _value = br.ReadInt16();
+            _value = br.ReadUInt16();
         }
         public override void Write(BinaryWriter bw)
         {
