@@ -57,7 +57,7 @@ namespace C1.WPF.Excel.Tokens
             bool u = ((br.ReadByte() & 0x01) != 0);
             byte[] x = new byte[u ? nc * 2 : nc];
             br.Read(x, 0, x.Length);
-            Encoding enc = u ? Encoding.Unicode : Encoding.UTF8;
+            Encoding enc = u ? Encoding.Unicode : Encoding.GetEncoding(28591);
             using (MemoryStream ms = new MemoryStream(x))
             {
                 using (StreamReader sr = new StreamReader(ms, enc))
