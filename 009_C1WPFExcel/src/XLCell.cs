@@ -14,6 +14,7 @@ namespace C1.WPF.Excel
 		internal XLStyle _style;
 		internal int _ixfe;
 		internal string _link;
+		internal bool _linkCovered; // link written by a neighbour's HLINK in the save under way
 		internal BiffFormula _formula;
 
 		#region ** ctor
@@ -135,8 +136,9 @@ namespace C1.WPF.Excel
 					return (string)_value;
 				}
 				if (_value is Exception) return ((Exception)_value).Message;
-				if (_value == null) return string.Empty;
+				if (_value == null || _value == DBNull.Value || _value is WriteableBitmap || _value is XLShape) return string.Empty;
 				if (_value is DateTime) return ((DateTime)_value).ToShortDateString();
+				if (!(_value is IConvertible)) return _value.ToString();
 				return Convert.ToDouble(_value).ToString();
 			}
 		}
@@ -475,15 +477,17 @@ namespace C1.WPF.Excel
 				return;
 
 
-			if (cell.Hyperlink != null && cell.Hyperlink.Length > 0)
+			if (cell._linkCovered)
+				cell._linkCovered = false;
+			else if (cell.Hyperlink != null && cell.Hyperlink.Length > 0)
 			{
 				// merge right
 				int col_span = 1;
 				for (int j = colIndex + 1; j < sheet.Columns.Count; j++)
 				{
-					if (!cell.Hyperlink.Equals(sheet[rowIndex, j].Hyperlink))
+					if (!cell.Hyperlink.Equals(sheet[rowIndex, j].Hyperlink) || sheet[rowIndex, j]._linkCovered)
 						break;
-					sheet[rowIndex, j].Hyperlink = null;
+					sheet[rowIndex, j]._linkCovered = true;
 					col_span++;
 				}
 
@@ -494,14 +498,13 @@ namespace C1.WPF.Excel
 					int k = 0;
 					for (int j = colIndex; j < colIndex + col_span; j++)
 					{
-						if (cell.Hyperlink.Equals(sheet[i, j].Hyperlink))
-						{
-							sheet[i, j].Hyperlink = null;
+						if (cell.Hyperlink.Equals(sheet[i, j].Hyperlink) && !sheet[i, j]._linkCovered)
 							k++;
-						}
 					}
 					if (k != col_span)
 						break;
+					for (int j = colIndex; j < colIndex + col_span; j++)
+						sheet[i, j]._linkCovered = true;
 					row_span++;
 				}
 
