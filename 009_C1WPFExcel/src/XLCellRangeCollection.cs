@@ -171,8 +171,9 @@ namespace C1.WPF.Excel
 
         foreach (XLCellRange rng in picesToRemoved)
         {
+          if (_list.IndexOf(rng) < index)
+            index --;
           _list.Remove(rng);
-          index --;
         }
       }
 
