@@ -132,7 +132,7 @@ namespace C1.WPF.Excel
 		{
 			properties.Add((ushort)959, Visible ? 131072 : 131074);
 			properties.Add((ushort)575, 196611);
-			properties.Add((ushort)513, ShadowColor.R << 24 + ShadowColor.G << 8 + ShadowColor.B);
+			properties.Add((ushort)513, (ShadowColor.A << 24) + (ShadowColor.R << 16) + (ShadowColor.G << 8) + ShadowColor.B);
 			properties.Add((ushort)344, 0);
 			base.CreateProperties(properties);
 		}
