@@ -130,7 +130,8 @@ namespace C1.WPF.Excel
 				guid = br.ReadBytes(16);
 				if (IsEqualGuid(guid, _guidLinkFile))
 				{
-					br.ReadInt16();
+					int uplevels = br.ReadInt16();
+					string prefix = uplevels > 0 ? new StringBuilder().Insert(0, "..\\", uplevels).ToString() : "file:///";
 					int proplen = br.ReadInt32();
 					byte[] buffPropName = br.ReadBytes(proplen);
 					br.ReadBytes(24);
@@ -140,10 +141,10 @@ namespace C1.WPF.Excel
 						int len1 = br.ReadInt32();
 						br.ReadInt16();
 						string file = ReadText(br, len1 / 2, false);
-						res = "file:///" + file;
+						res = prefix + file;
 					}
 					else
-						res = "file:///" + System.Text.Encoding.ASCII.GetString(buffPropName);
+						res = prefix + System.Text.Encoding.ASCII.GetString(buffPropName);
 
 				}
 				else if (IsEqualGuid(guid, _guidLinkUrl))
@@ -207,7 +208,7 @@ namespace C1.WPF.Excel
 			int indexMark = linkStart.LastIndexOf('#');
 			if (indexMark > -1)
 			{
-				textMark = linkStart.Substring(indexMark);
+				textMark = linkStart.Substring(indexMark + 1);
 				linkStart = linkStart.Substring(0, indexMark);
 			}
 			if ((options & Options.UncPath) == Options.UncPath)
@@ -250,7 +251,7 @@ namespace C1.WPF.Excel
 					WriteText(bw, link1, false);
 				}
 			}
-			if (textMark.Length > 0)
+			if ((options & Options.TextMark) == Options.TextMark)
 			{
 				bw.Write(textMark.Length + 1);
 				WriteText(bw, textMark, true);
