@@ -59,19 +59,19 @@ namespace C1.WPF.Excel
 			switch (valign)
 			{
 				case VerticalAlignment.Bottom:
-					rect.Height += (cellSize.Height - imageSize.Height);
+					rect.Y += (cellSize.Height - imageSize.Height);
 					break;
 				case VerticalAlignment.Center:
-					rect.Height += (cellSize.Height - imageSize.Height) / 2;
+					rect.Y += (cellSize.Height - imageSize.Height) / 2;
 					break;
 			}
 			switch (align)
 			{
 				case System.Windows.HorizontalAlignment.Right:
-					rect.Width += (cellSize.Width - imageSize.Width);
+					rect.X += (cellSize.Width - imageSize.Width);
 					break;
 				case System.Windows.HorizontalAlignment.Center:
-					rect.Width += (cellSize.Width - imageSize.Width) / 2;
+					rect.X += (cellSize.Width - imageSize.Width) / 2;
 					break;
 			}
 
