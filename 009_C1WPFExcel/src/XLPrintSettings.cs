@@ -740,7 +740,12 @@ namespace C1.WPF.Excel
 				for (int i = 0; i < set.Length; i++)
 				{
 					if (set[i].Length == 0)
+					{
+						// "&&" is a literal ampersand: carry it into the next piece
+						if (i > 0 && i + 1 < set.Length)
+							set[i + 1] = '&' + set[i + 1];
 						continue;
+					}
 					string s = ((i > 0) ? '&' + set[i] : set[i]);
 					if (s.StartsWith("&L"))
 					{
