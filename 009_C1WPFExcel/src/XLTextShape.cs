@@ -54,7 +54,9 @@ namespace C1.WPF.Excel
 				shape._unknownPreFormulaInt = _unknownPreFormulaInt;
 
 				shape._tokens = new Stack<Token>();
-				foreach (var token in _tokens.ToArray())
+				Token[] tokens = _tokens.ToArray();
+				Array.Reverse(tokens); // ToArray lists the top first; push the bottom first
+				foreach (var token in tokens)
 				{
 					shape._tokens.Push(token.Clone(sheet.Book));
 				}
@@ -258,7 +260,7 @@ namespace C1.WPF.Excel
 
 		private static void WriteFormatData(BiffWriter bw, XLRichText rt)
 		{
-			int cbRuns = 0;
+			int cbRuns = rt.Text.Length; // the terminating run starts at the text's end
 			foreach (var ich in rt.Runs.Keys)
 			{
 				bw.Write((short)ich);
