@@ -131,7 +131,7 @@ namespace C1.WPF.Excel
             // write text, permit countinue
             int size = 8214;
             int pos = 0;
-            while (pos < buf.Length)
+            while (pos == 0 || pos < buf.Length) // an empty string still gets its option flags
             {
                 // write CONTINUE
                 if (pos > 0)
