@@ -23,7 +23,7 @@ namespace QuabeNix.Foundation.Integration {
 
         public Version ClientVersion { get; private set; }
 
-        private ApiServer Server { get { return Servers.GetValue(GetType()); } }
+        private ApiServer Server { get { lock (Servers) return Servers.GetValue(GetType()); } }
 
         /// <summary>
         /// Returns a value indicating whether the server file exists based on `ServerFileName` property.
@@ -48,10 +48,12 @@ namespace QuabeNix.Foundation.Integration {
 
             StartServer();
 
-            lock (Server) {
-                Server.SendCommand(command);
+            var server = Server;
 
-                var result = Server.GetOutput();
+            lock (server) {
+                server.SendCommand(command);
+
+                var result = server.GetOutput();
 
                 return result;
             }
