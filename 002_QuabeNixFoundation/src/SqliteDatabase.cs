@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -134,8 +135,10 @@ namespace QuabeNix.Foundation
         }
 
         /// <summary>Start a SQLITE transaction, this will by default be nested-aware</summary>
+        /// <remarks>Other threads wait for this instance until the transaction is committed or rolled back.</remarks>
         /// <exception cref="SqliteException">SqliteException</exception>
         public void BeginTransaction() {
+            Monitor.Enter(this);
             if (TransactionCount == 0)
             {
                 try
@@ -144,6 +147,7 @@ namespace QuabeNix.Foundation
                 }
                 catch (Exception exception)
                 {
+                    Monitor.Exit(this);
                     throw SqliteException.NewException(exception, "begin immediate");
                 }
             }
@@ -239,12 +243,14 @@ namespace QuabeNix.Foundation
         /// <summary>Commits the transaction.</summary>
         /// <exception cref="InvalidOperationException">InvalidOperationException</exception>
         /// <exception cref="SqliteException">SqliteException</exception>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void CommitTransaction() {
             if (TransactionCount == 0)
             {
                 throw new InvalidOperationException("Transaction already closed");
             }
             TransactionCount--;
+            Monitor.Exit(this);
             if (TransactionCount != 0)
             {
                 //  Not all nesting calls to method have closed transaction
@@ -502,6 +508,7 @@ namespace QuabeNix.Foundation
         ///   Number of rows affected by the statement
         /// </returns>
         /// <exception cref="SqliteException">SqliteException</exception>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public int Execute(String sql, params object[] parameters) {
             Log.Current.Debug("SQLiteDatabase.Execute {0}", sql);
             int attempts = 0;
@@ -544,18 +551,19 @@ namespace QuabeNix.Foundation
 
         [NotNull]
         private static string GetCreateColumnSql(string columnDefinition) {
-            Match match = Regex.Match(columnDefinition, @"(=)(.+)");
+            Match match = Regex.Match(columnDefinition, @"(.+?)(=)(.+)");
             if (match.Success)
             {
-                string nameIndicator = match.Groups[1].Value;
-                string columnType = match.Groups[2].Value;
+                string columnName = match.Groups[1].Value;
+                string nameIndicator = match.Groups[2].Value;
+                string columnType = match.Groups[3].Value;
 
                 if (nameIndicator == "=")
                 {
                     nameIndicator = "primary key";
                 }
 
-                return Formatting.FormatWith("{0} {1}", nameIndicator, columnType);
+                return Formatting.FormatWith("{0} {1} {2}", columnName, columnType, nameIndicator);
             }
 
             match = Regex.Match(columnDefinition, @"(.+?)(\+|\#|\$|\@|\*|\?|\%)(\?|-|=)?");
@@ -691,6 +699,7 @@ namespace QuabeNix.Foundation
         /// </param>
         /// <returns>row ID of the new object</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public RowId Insert(string tableName, string fields, params object[] parameters) {
             string values = "";
             for (int i = 0; i < parameters.Length; i++)
@@ -722,7 +731,7 @@ namespace QuabeNix.Foundation
             for (int i = 0; i < parameters.Length; i++)
             {
                 string fieldName = string.Format(CultureInfo.CurrentCulture, "@{0}", i);
-                if (parameters[i] is IEnumerable && !(parameters[i] is string))
+                if (parameters[i] is IEnumerable && !(parameters[i] is string) && !(parameters[i] is byte[]))
                 {
                     var stringList = new List<string>();
                     foreach (var item in (IEnumerable) parameters[i])
@@ -921,6 +930,7 @@ namespace QuabeNix.Foundation
         /// <returns>A data reader over the results</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         [NotNull]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public IDataReader QueryReader(string sql, params object[] parameters) {
             Log.Current.Debug("SQLiteDatabase.QueryReader {0}", sql);
             DbCommand command = NewCommand(sql, parameters);
@@ -965,6 +975,7 @@ namespace QuabeNix.Foundation
         /// </returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         [CanBeNull]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public object QueryScalar(string sql, params object[] parameters) {
             Log.Current.Debug("SQLiteDatabase.QueryScalar {0}", sql);
             DbCommand command = NewCommand(sql, parameters);
@@ -1007,6 +1018,7 @@ namespace QuabeNix.Foundation
         /// <param name="parameters">Optional parameters to plugin dynamic parameters in statement.</param>
         /// <returns>A DataTable containing query results</returns>
         [NotNull]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public DataTable QueryTable(string sql, params object[] parameters) {
             Log.Current.Debug("SQLiteDatabase.QueryTable {0}", sql);
             var table = new DataTable();
@@ -1041,6 +1053,7 @@ namespace QuabeNix.Foundation
         ///   Second column of the first matching row, or null when no row matches
         /// </returns>
         [CanBeNull]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public object QueryTextMatch(string text, string sql, params object[] parameters) {
             using (IDataReader reader = QueryReader(sql, parameters))
             {
@@ -1063,6 +1076,7 @@ namespace QuabeNix.Foundation
         ///   Second column of every matching row
         /// </returns>
         [NotNull]
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public IEnumerable<object> QueryTextMatchAll(string text, string sql, params object[] parameters) {
             var list = new List<object>();
             using (IDataReader reader = QueryReader(sql, parameters))
@@ -1080,6 +1094,7 @@ namespace QuabeNix.Foundation
 
         /// <summary>Rollback a given sqlite transaction</summary>
         /// <exception cref="SqliteException">SqliteException</exception>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RollbackTransaction() {
             if (TransactionCount > 0)
             {
@@ -1092,7 +1107,8 @@ namespace QuabeNix.Foundation
                     throw SqliteException.NewException(exception, "rollback");
                 }
             }
-            TransactionCount = 0;
+            for (; TransactionCount > 0; TransactionCount--)
+                Monitor.Exit(this);
         }
 
         /// <summary>Check if a table exists by name</summary>

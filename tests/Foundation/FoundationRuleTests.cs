@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using QuabeNix.Foundation;
 using QuabeNix.Foundation.Diagnostics;
@@ -129,6 +130,36 @@ namespace QuabeNix.Tests.Foundation
 				var missing = Assert.Throws<SqliteForeignKeyException>( () => db.Insert( "Child", "ParentId", 6 ) );
 				Assert.Equal( "FK_Child_Parent", missing.KeyName );
 				Assert.Throws<SqliteForeignKeyException>( () => db.Execute( "delete from Parent" ) );
+			}
+		}
+
+		[Fact]
+		public void SqliteDatabase_KeysNamedColumnsAndStoresBlobs()
+		{
+			using( var db = new SqliteDatabase( Path.Combine( TestEnvironment.NewFolder(), "blob.db" ) ) )
+			{
+				db.CreateTable( "File", "Name=text", "Data$-" );
+				db.Insert( "File", "Name, Data", "a", new byte[] { 1, 2, 3 } );
+
+				Assert.Equal( "blob 010203", db.QueryString( "select typeof(Data) || ' ' || hex(Data) from File where Name = @0", "a" ) );
+				Assert.ThrowsAny<SqliteException>( () => db.Insert( "File", "Name", "a" ) );
+			}
+		}
+
+		[Fact]
+		public void SqliteDatabase_OtherThreadsWaitForATransaction()
+		{
+			using( var db = new SqliteDatabase( Path.Combine( TestEnvironment.NewFolder(), "threads.db" ) ) )
+			{
+				db.CreateTable( "Item", "Id+", "Name$" );
+				db.BeginTransaction();
+				db.Insert( "Item", "Name", "dropped" );
+				var other = Task.Run( () => db.Insert( "Item", "Name", "kept" ) );
+
+				Assert.False( other.Wait( 500 ) );
+				db.RollbackTransaction();
+				other.Wait();
+				Assert.Equal( new[] { "kept" }, db.QueryStrings( "select Name from Item" ) );
 			}
 		}
 
