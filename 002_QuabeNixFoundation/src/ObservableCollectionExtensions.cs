@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -12,10 +13,16 @@ namespace QuabeNix.Foundation {
     /// </summary>
     public static class ObservableCollectionExtensions {
         public static void BindPropertyChanged<T>(this ObservableCollection<T> collection, PropertyChangedEventHandler handler) where T : INotifyPropertyChanged {
+            var bound = collection.Cast<INotifyPropertyChanged>().ToList();
             foreach (var item in collection.Cast<INotifyPropertyChanged>())
                 item.PropertyChanged += handler;
 
             collection.CollectionChanged += delegate(object sender, NotifyCollectionChangedEventArgs e) {
+                if (e.Action == NotifyCollectionChangedAction.Reset) {
+                    bound.ForEach(item => item.PropertyChanged -= handler);
+                    collection.Cast<INotifyPropertyChanged>().ForEach(item => item.PropertyChanged += handler);
+                }
+
                 if (e.NewItems != null) {
                     e.NewItems.Cast<INotifyPropertyChanged>().ForEach(item => {
                         item.PropertyChanged += handler;
@@ -27,14 +34,22 @@ namespace QuabeNix.Foundation {
                         item.PropertyChanged -= handler;
                     });
                 }
+
+                bound = collection.Cast<INotifyPropertyChanged>().ToList();
             };
         }
 
         public static void BindPropertyChanged<T>(this ReadOnlyObservableCollection<T> collection, PropertyChangedEventHandler handler) where T : INotifyPropertyChanged {
+            var bound = collection.Cast<INotifyPropertyChanged>().ToList();
             foreach (var item in collection.Cast<INotifyPropertyChanged>())
                 item.PropertyChanged += handler;
 
             ((INotifyCollectionChanged)collection).CollectionChanged += delegate(object sender, NotifyCollectionChangedEventArgs e) {
+                if (e.Action == NotifyCollectionChangedAction.Reset) {
+                    bound.ForEach(item => item.PropertyChanged -= handler);
+                    collection.Cast<INotifyPropertyChanged>().ForEach(item => item.PropertyChanged += handler);
+                }
+
                 if (e.NewItems != null) {
                     e.NewItems.Cast<INotifyPropertyChanged>().ForEach(item => {
                         item.PropertyChanged += handler;
@@ -46,6 +61,8 @@ namespace QuabeNix.Foundation {
                         item.PropertyChanged -= handler;
                     });
                 }
+
+                bound = collection.Cast<INotifyPropertyChanged>().ToList();
             };
         }
 
@@ -82,10 +99,18 @@ namespace QuabeNix.Foundation {
         }
 
         public static void DoOnRemove<T>(this INotifyCollectionChanged source, Action<T> action) {
+            var items = ((IEnumerable)source).Cast<T>().ToList();
             source.CollectionChanged += (sender, e) => {
                 if (e.OldItems != null) {
                     e.OldItems.Cast<T>().ForEach(action);
                 }
+
+                if (e.Action == NotifyCollectionChangedAction.Reset) {
+                    var kept = ((IEnumerable)source).Cast<T>().ToList();
+                    items.Where(item => !kept.Remove(item)).ToList().ForEach(action);
+                }
+
+                items = ((IEnumerable)source).Cast<T>().ToList();
             };
         }
 

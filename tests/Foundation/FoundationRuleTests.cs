@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -161,6 +163,36 @@ namespace QuabeNix.Tests.Foundation
 				other.Wait();
 				Assert.Equal( new[] { "kept" }, db.QueryStrings( "select Name from Item" ) );
 			}
+		}
+
+		class Notifier : INotifyPropertyChanged
+		{
+			public event PropertyChangedEventHandler PropertyChanged;
+
+			public void Raise()
+			{
+				PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( "Value" ) );
+			}
+		}
+
+		[Fact]
+		public void ObservableCollectionExtensions_ReleaseItemsOnReset()
+		{
+			var item = new Notifier();
+			var items = new ObservableCollection<Notifier> { item };
+			var all = new ObservableAggregateCollection<Notifier>();
+			all.AddSource( items );
+			var changes = 0;
+			var removed = new List<Notifier>();
+			items.BindPropertyChanged( ( s, e ) => changes++ );
+			all.BindPropertyChanged( ( s, e ) => changes++ );
+			items.DoOnRemove<Notifier>( removed.Add );
+
+			items.Clear();
+			item.Raise();
+
+			Assert.Equal( 0, changes );
+			Assert.Equal( new[] { item }, removed );
 		}
 
 		[Fact]
