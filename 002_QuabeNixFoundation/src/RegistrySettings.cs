@@ -113,7 +113,10 @@ namespace QuabeNix.Foundation
         /// <param name="sids"> </param>
         public void LockDown(params SecurityIdentifier[] sids)
         {
-            RegistrySecurity sec = _rootKey.GetAccessControl();
+            // the key, created when missing, opened with the right to change its access rules
+            OpenWritable();
+            RegistryKey key = (IsUser ? Registry.CurrentUser : Registry.LocalMachine).OpenSubKey(_root, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ReadKey | RegistryRights.ChangePermissions);
+            RegistrySecurity sec = key.GetAccessControl();
 
             // stop inheriting rules
             sec.SetAccessRuleProtection(true, false);
@@ -133,7 +136,8 @@ namespace QuabeNix.Foundation
 
             
             // save custom ACL
-            _rootKey.SetAccessControl(sec);
+            key.SetAccessControl(sec);
+            key.Close();
         }
         
         private void OpenWritable()
@@ -172,7 +176,14 @@ namespace QuabeNix.Foundation
         /// <summary>Returns sub key child names under the current key</summary>
         public string[] ReadChildNames()
         {
-            return _rootKey.GetSubKeyNames();
+            if(_rootKey == null)
+            {
+                return new string[0];
+            }
+            else
+            {
+                return _rootKey.GetSubKeyNames();
+            }
         }
 
         /// <summary>Reads a key value by name as a Guid type value</summary>

@@ -196,6 +196,12 @@ namespace QuabeNix.Tests.Foundation
 		}
 
 		[Fact]
+		public void RegistrySettings_ReadsNoChildNamesOfAMissingKey()
+		{
+			Assert.Empty( new RegistrySettings( true, "Software", "QuabeNixTests", Guid.NewGuid().ToString( "N" ) ).ReadChildNames() );
+		}
+
+		[Fact]
 		public void Win32Errors_AreFoundInWrappedExceptions()
 		{
 			var notFound = new COMException( "There is no such object on the server.", unchecked( (int)0x80072030 ) );
