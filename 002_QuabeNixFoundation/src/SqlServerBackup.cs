@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -149,7 +150,7 @@ namespace QuabeNix.Foundation
 			CurrentItem = "Indexes";
 
 			var records = Database.Query(
-				@"select index_id, OBJECT_SCHEMA_NAME(object_id) as table_schema, OBJECT_NAME(object_id) as table_name, name as index_name from sys.indexes where OBJECT_SCHEMA_NAME(object_id) != 'sys' and is_primary_key = 0 and is_unique_constraint = 0 and index_id > 0" );
+				@"select index_id, is_unique, OBJECT_SCHEMA_NAME(object_id) as table_schema, OBJECT_NAME(object_id) as table_name, name as index_name from sys.indexes where OBJECT_SCHEMA_NAME(object_id) != 'sys' and is_primary_key = 0 and is_unique_constraint = 0 and index_id > 0" );
 
 			foreach( var record in records )
 			{
@@ -158,7 +159,7 @@ namespace QuabeNix.Foundation
 				var table = record[ "table_name" ].MakeString();
 				var index = record[ "index_name" ].MakeString();
 
-				Target.Write( "create index [{0}] on [{1}].[{2}] (".FormatWith( index, schema, table ) );
+				Target.Write( "create {0}{1}index [{2}] on [{3}].[{4}] (".FormatWith( record[ "is_unique" ].MakeBool() ? "unique " : "", id == 1 ? "clustered " : "", index, schema, table ) );
 
 				var fullName = "[{0}].[{1}]".FormatWith( schema, table );
 
@@ -199,7 +200,9 @@ namespace QuabeNix.Foundation
 				var name = constraint[ "constraint_name" ].MakeString();
 				var table = constraint[ "table_name" ].MakeString();
 
-				Target.Write( "alter table [{0}].[{1}] add constraint [{2}] primary key (".FormatWith( schema, table, name ) );
+				var clustered = Database.QueryBoolean( "select 1 from sys.indexes where object_id = object_id(@0) and name = @1 and index_id = 1", "[{0}].[{1}]".FormatWith( schema, table ), name );
+
+				Target.Write( "alter table [{0}].[{1}] add constraint [{2}] primary key {3} (".FormatWith( schema, table, name, clustered ? "clustered" : "nonclustered" ) );
 
 				var names = Database.QueryStrings(
 					@"select column_name from information_schema.key_column_usage where constraint_catalog = db_name() and constraint_schema = @0 and constraint_name = @1 order by ordinal_position",
@@ -217,11 +220,11 @@ namespace QuabeNix.Foundation
 			CurrentItem = "Routines";
 
 			var routines = Database.Query(
-				@"select * from information_schema.routines where routine_catalog = db_name()" );
+				@"select *, object_definition(object_id(quotename(routine_schema) + '.' + quotename(routine_name))) as full_definition from information_schema.routines where routine_catalog = db_name()" );
 
 			foreach( var routine in routines )
 			{
-				var definition = routine[ "routine_definition" ].MakeString();
+				var definition = routine[ "full_definition" ].MakeString();
 
 				Target.WriteLine( definition );
 				Target.WriteLine( "go" );
@@ -254,7 +257,7 @@ namespace QuabeNix.Foundation
 				var isNullable = column[ "is_nullable" ].MakeString() == "YES";
 				var dataType = column[ "data_type" ].MakeString();
 				var charLength = column[ "character_maximum_length" ].MakeInt();
-				var precision = column[ "numeric_precision" ].MakeInt();
+				var precision = column[ "numeric_precision" ].MakeInt( column[ "datetime_precision" ].MakeInt() );
 				var scale = column[ "numeric_scale" ].MakeInt();
 				var fullname = "[{0}].[{1}]".FormatWith( schema, table );
 				var isIdentity = Database.QueryBoolean(
@@ -331,7 +334,7 @@ namespace QuabeNix.Foundation
 			CurrentItem = "Views";
 
 			var views = Database.Query(
-				"select * from information_schema.views where table_catalog = db_name()" );
+				"select *, object_definition(object_id(quotename(table_schema) + '.' + quotename(table_name))) as full_definition from information_schema.views where table_catalog = db_name()" );
 
 			var viewCreateSql = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
 			var viewDependents = new Dictionary<string, HashSet<string>>( StringComparer.OrdinalIgnoreCase );
@@ -343,7 +346,7 @@ namespace QuabeNix.Foundation
 
 				var fullName = "[{0}].[{1}]".FormatWith( schema, name );
 
-				var sql = view[ "view_definition" ].MakeString();
+				var sql = view[ "full_definition" ].MakeString();
 
 				viewCreateSql[ fullName ] = sql;
 
@@ -373,13 +376,13 @@ namespace QuabeNix.Foundation
 		static string Escape( object value )
 		{
 			if( value is string )
-				return "'" + value.MakeString().Replace( "'", "''" ) + "'";
+				return "N'" + value.MakeString().Replace( "'", "''" ) + "'";
 
 			if( value is DBNull )
 				return "null";
 
 			if( value is DateTime )
-				return "'" + value.MakeDateTime().ToString( "s" ) + "'";
+				return "'" + value.MakeDateTime().ToString( "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture ) + "'";
 
 			if( value is Guid )
 				return "'{0}'".FormatWith( value );
@@ -387,7 +390,16 @@ namespace QuabeNix.Foundation
 			if( value is bool )
 				return "{0}".FormatWith( value.MakeBool().ToString( "1", "0" ) );
 
-			return value.MakeString();
+			if( value is byte[] )
+				return "0x" + BitConverter.ToString( (byte[])value ).Replace( "-", "" );
+
+			if( value is TimeSpan )
+				return "'{0:c}'".FormatWith( value );
+
+			if( value is DateTimeOffset )
+				return "'{0:o}'".FormatWith( value );
+
+			return Convert.ToString( value, CultureInfo.InvariantCulture );
 		}
 
 		static string FormatColumnDefault( string columnDefault )
@@ -402,8 +414,14 @@ namespace QuabeNix.Foundation
 			if( charLength > 0 && charLength <= 8000 )
 				return "{0}({1})".FormatWith( dataType, charLength );
 
-			if( dataType == "decimal" )
+			if( charLength == -1 && dataType != "xml" )
+				return "{0}(max)".FormatWith( dataType );
+
+			if( dataType.IsOneOf( "decimal", "numeric" ) )
 				return "{0}({1},{2})".FormatWith( dataType, numericPrecision, numericScale );
+
+			if( dataType.IsOneOf( "time", "datetime2", "datetimeoffset" ) )
+				return "{0}({1})".FormatWith( dataType, numericPrecision );
 
 			return dataType;
 		}
