@@ -199,7 +199,7 @@ namespace QuabeNix.Foundation.ActiveDirectory
                     continue;
                 if (flat != "")
                     flat += '/';
-                var idx = buf.IndexOf("=");
+                var idx = e.IndexOf("=");
                 if (idx > -1)
                     e = e.Substring(idx + 1);
 
@@ -250,7 +250,7 @@ namespace QuabeNix.Foundation.ActiveDirectory
                     continue;
                 if (nice != "")
                     nice += '.';
-                var idx = buf.IndexOf("=");
+                var idx = e.IndexOf("=");
                 if (idx > -1)
                     e = e.Substring(idx + 1);
 
@@ -337,6 +337,7 @@ namespace QuabeNix.Foundation.ActiveDirectory
             DnsHostName = source.DnsHostName;
             Domain = source.Domain;
             Path = source.Path;
+            ClassName = source.ClassName;
         }
 
         [JetBrains.Annotations.NotNull]

@@ -139,7 +139,8 @@ namespace QuabeNix.Foundation.ActiveDirectory
 					using (var searcher = new System.DirectoryServices.DirectorySearcher(entry, "(objectClass=computer)", ADObject.PropertiesToLoad, includeChildren ? System.DirectoryServices.SearchScope.Subtree : System.DirectoryServices.SearchScope.OneLevel))
 					{
 						searcher.PageSize = 100;
-						foreach (System.DirectoryServices.SearchResult e in searcher.FindAll())
+						using (var results = searcher.FindAll())
+						foreach (System.DirectoryServices.SearchResult e in results)
 						{
 							var adObject = ToADObject(e);
 							if (adObject != null)
@@ -244,7 +245,8 @@ namespace QuabeNix.Foundation.ActiveDirectory
 				using (var searcher = new System.DirectoryServices.DirectorySearcher(entry, "(objectClass=group)", ADObject.PropertiesToLoad, System.DirectoryServices.SearchScope.OneLevel))
 				{
 					searcher.PageSize = 100;
-					foreach (System.DirectoryServices.SearchResult e in searcher.FindAll())
+					using (var results = searcher.FindAll())
+					foreach (System.DirectoryServices.SearchResult e in results)
 					{
 						var adObject = ToADObject(e);
 						if (adObject != null)
