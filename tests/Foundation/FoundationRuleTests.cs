@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using QuabeNix.Foundation;
 using QuabeNix.Foundation.Diagnostics;
@@ -130,6 +133,72 @@ namespace QuabeNix.Tests.Foundation
 				Assert.Equal( "FK_Child_Parent", missing.KeyName );
 				Assert.Throws<SqliteForeignKeyException>( () => db.Execute( "delete from Parent" ) );
 			}
+		}
+
+		[Fact]
+		public void SqliteDatabase_KeysNamedColumnsAndStoresBlobs()
+		{
+			using( var db = new SqliteDatabase( Path.Combine( TestEnvironment.NewFolder(), "blob.db" ) ) )
+			{
+				db.CreateTable( "File", "Name=text", "Data$-" );
+				db.Insert( "File", "Name, Data", "a", new byte[] { 1, 2, 3 } );
+
+				Assert.Equal( "blob 010203", db.QueryString( "select typeof(Data) || ' ' || hex(Data) from File where Name = @0", "a" ) );
+				Assert.ThrowsAny<SqliteException>( () => db.Insert( "File", "Name", "a" ) );
+			}
+		}
+
+		[Fact]
+		public void SqliteDatabase_OtherThreadsWaitForATransaction()
+		{
+			using( var db = new SqliteDatabase( Path.Combine( TestEnvironment.NewFolder(), "threads.db" ) ) )
+			{
+				db.CreateTable( "Item", "Id+", "Name$" );
+				db.BeginTransaction();
+				db.Insert( "Item", "Name", "dropped" );
+				var other = Task.Run( () => db.Insert( "Item", "Name", "kept" ) );
+
+				Assert.False( other.Wait( 500 ) );
+				db.RollbackTransaction();
+				other.Wait();
+				Assert.Equal( new[] { "kept" }, db.QueryStrings( "select Name from Item" ) );
+			}
+		}
+
+		class Notifier : INotifyPropertyChanged
+		{
+			public event PropertyChangedEventHandler PropertyChanged;
+
+			public void Raise()
+			{
+				PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( "Value" ) );
+			}
+		}
+
+		[Fact]
+		public void ObservableCollectionExtensions_ReleaseItemsOnReset()
+		{
+			var item = new Notifier();
+			var items = new ObservableCollection<Notifier> { item };
+			var all = new ObservableAggregateCollection<Notifier>();
+			all.AddSource( items );
+			var changes = 0;
+			var removed = new List<Notifier>();
+			items.BindPropertyChanged( ( s, e ) => changes++ );
+			all.BindPropertyChanged( ( s, e ) => changes++ );
+			items.DoOnRemove<Notifier>( removed.Add );
+
+			items.Clear();
+			item.Raise();
+
+			Assert.Equal( 0, changes );
+			Assert.Equal( new[] { item }, removed );
+		}
+
+		[Fact]
+		public void RegistrySettings_ReadsNoChildNamesOfAMissingKey()
+		{
+			Assert.Empty( new RegistrySettings( true, "Software", "QuabeNixTests", Guid.NewGuid().ToString( "N" ) ).ReadChildNames() );
 		}
 
 		[Fact]
