@@ -29,8 +29,7 @@ namespace QuabeNix.QuaneVik
 		{
 			get
 			{
-				var fileName = InstallDir != null ? Path.Combine(InstallDir, "QuaneVikConsole.exe") : null;
-				return fileName;
+				return InstallDir != null ? Path.Combine(InstallDir, "QuaneVikConsole.exe") : null;
 			}
 		}
 
