@@ -786,7 +786,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public bool QueryBoolean(string sql, params object[] parameters) {
-            return (bool) QueryScalar(sql, parameters).MakeBool();
+            return QueryScalar(sql, parameters).MakeBool();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -795,7 +795,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public bool? QueryBoolean0(string sql, params object[] parameters) {
-            return (bool?) QueryScalar(sql, parameters).MakeBool0();
+            return QueryScalar(sql, parameters).MakeBool0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -804,7 +804,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DateTime QueryDateTime(string sql, params object[] parameters) {
-            return (DateTime) QueryScalar(sql, parameters).MakeDateTime();
+            return QueryScalar(sql, parameters).MakeDateTime();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -813,7 +813,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DateTime? QueryDateTime0(string sql, params object[] parameters) {
-            return (DateTime?) QueryScalar(sql, parameters).MakeDateTime0();
+            return QueryScalar(sql, parameters).MakeDateTime0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -822,7 +822,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public decimal QueryDecimal(string sql, params object[] parameters) {
-            return (decimal) QueryScalar(sql, parameters).MakeDecimal();
+            return QueryScalar(sql, parameters).MakeDecimal();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -831,7 +831,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public decimal? QueryDecimal0(string sql, params object[] parameters) {
-            return (decimal?) QueryScalar(sql, parameters).MakeDecimal0();
+            return QueryScalar(sql, parameters).MakeDecimal0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -867,7 +867,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public int QueryInt(string sql, params object[] parameters) {
-            return (int) QueryScalar(sql, parameters).MakeInt();
+            return QueryScalar(sql, parameters).MakeInt();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -876,7 +876,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public int? QueryInt0(string sql, params object[] parameters) {
-            return (int?) QueryScalar(sql, parameters).MakeInt0();
+            return QueryScalar(sql, parameters).MakeInt0();
         }
 
         /// <summary>Enumerates query in this collection</summary>
@@ -894,7 +894,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public long QueryLong(string sql, params object[] parameters) {
-            return (long) QueryScalar(sql, parameters).MakeLong();
+            return QueryScalar(sql, parameters).MakeLong();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -903,7 +903,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public long? QueryLong0(string sql, params object[] parameters) {
-            return (long?) QueryScalar(sql, parameters).MakeLong0();
+            return QueryScalar(sql, parameters).MakeLong0();
         }
 
         /// <summary>Enumerates query in this collection</summary>
