@@ -340,8 +340,7 @@ namespace QuabeNix.Foundation
         /// <returns>Reference to a valid <see cref="DbCommand" /> object</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DbCommand CreateCommand() {
-            DbCommand command = Connection.CreateCommand();
-            return command;
+            return Connection.CreateCommand();
         }
 
         /// <summary>
@@ -649,8 +648,7 @@ namespace QuabeNix.Foundation
         /// <returns>row ID of the new object</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public RowId GetLastInsertRowId() {
-            RowId rowId = QueryRowId("select last_insert_rowid()");
-            return rowId;
+            return QueryRowId("select last_insert_rowid()");
         }
 
         private static void GetTempDllsPaths() {
@@ -713,9 +711,7 @@ namespace QuabeNix.Foundation
                 fields, values);
             Execute(sql, parameters);
 
-            var ret = GetLastInsertRowId();
-
-            return ret;
+            return GetLastInsertRowId();
         }
 
         /// <summary>Generate a new <see cref="DbCommand" /> to execute</summary>

@@ -53,9 +53,7 @@ namespace QuabeNix.Foundation.Integration {
             lock (server) {
                 server.SendCommand(command);
 
-                var result = server.GetOutput();
-
-                return result;
+                return server.GetOutput();
             }
         }
 
