@@ -656,32 +656,32 @@ namespace QuabeNix.Foundation
                 ? "64"
                 : "32";
 
-          string directoryPath = Path.Combine(AppInfo.Executing.AssemblyDirectory,"System.Data.SQLite{0}.dll");
-            directoryPath = Formatting.FormatWith(directoryPath,SystemInfo.Is64Bit ? "64" : "32");
-      string directoryPath2 = Path.Combine(AppInfo.Executing.AssemblyDirectory,"SQLite.Interop{0}.dll");
-            directoryPath2 = Formatting.FormatWith(directoryPath2,
+          string bundledMainFileName = Path.Combine(AppInfo.Executing.AssemblyDirectory,"System.Data.SQLite{0}.dll");
+            bundledMainFileName = Formatting.FormatWith(bundledMainFileName,SystemInfo.Is64Bit ? "64" : "32");
+      string bundledInteropFileName = Path.Combine(AppInfo.Executing.AssemblyDirectory,"SQLite.Interop{0}.dll");
+            bundledInteropFileName = Formatting.FormatWith(bundledInteropFileName,
                 SystemInfo.Is64Bit
                     ? "64"
                     : "32");
 
 
-            if (File.Exists(directoryPath) && File.Exists(directoryPath2))
+            if (File.Exists(bundledMainFileName) && File.Exists(bundledInteropFileName))
             {
                 _dllMainFileName =
                     FileSystem.CombinePath(Path.GetTempPath(), Formatting.FormatWith("SQLite{0}", platform),
                         "System.Data.SQLite.dll");
                 FileSystem.CreateFullDirectory(Path.GetDirectoryName(_dllMainFileName));
                 //  When the DLL names match, and the timestamps match, skip creation of DLL file
-                if (!File.Exists(_dllMainFileName) || new FileInfo(_dllMainFileName).LastWriteTime != new FileInfo(directoryPath).LastWriteTime)
+                if (!File.Exists(_dllMainFileName) || new FileInfo(_dllMainFileName).LastWriteTime != new FileInfo(bundledMainFileName).LastWriteTime)
                 {
-                    File.Copy(directoryPath, _dllMainFileName, true);
+                    File.Copy(bundledMainFileName, _dllMainFileName, true);
                 }
 
                 _dllInteropFileName = FileSystem.CombinePath(Path.GetTempPath(),
                     Formatting.FormatWith("SQLite{0}", platform), "SQLite.Interop.dll");
-                if (!File.Exists(_dllInteropFileName) || new FileInfo(_dllInteropFileName).LastWriteTime != new FileInfo(directoryPath2).LastWriteTime)
+                if (!File.Exists(_dllInteropFileName) || new FileInfo(_dllInteropFileName).LastWriteTime != new FileInfo(bundledInteropFileName).LastWriteTime)
                 {
-                    File.Copy(directoryPath2, _dllInteropFileName, true);
+                    File.Copy(bundledInteropFileName, _dllInteropFileName, true);
                 }
             }
         }
