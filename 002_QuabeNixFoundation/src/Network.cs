@@ -19,8 +19,6 @@ namespace QuabeNix.Foundation
 {
 	public static class Network
 	{
-		private const int LOGON32_LOGON_NETWORK = 3;
-
 		[NotNull]
 		public static string CurrentFullUserName
 		{
@@ -92,7 +90,7 @@ namespace QuabeNix.Foundation
 			var credential = Encryption.ToUnsecureString( password );
 			IntPtr token;
 
-			bool loginSuccess = Win32.LogonUser( actualUserName, domainName, credential, LOGON32_LOGON_NETWORK, Win32.LOGON32_PROVIDER_DEFAULT, out token );
+			bool loginSuccess = Win32.LogonUser( actualUserName, domainName, credential, Win32.LOGON32_LOGON_NETWORK, Win32.LOGON32_PROVIDER_DEFAULT, out token );
 			if ( !loginSuccess )
 			{
 				throw new Win32Exception( Marshal.GetLastWin32Error() );
@@ -165,7 +163,7 @@ namespace QuabeNix.Foundation
 			var credential = Encryption.ToUnsecureString( password );
 
 			IntPtr token;
-			bool loginSuccess = Win32.LogonUser( actualUserName, domainName, credential, LOGON32_LOGON_NETWORK, Win32.LOGON32_PROVIDER_DEFAULT, out token );
+			bool loginSuccess = Win32.LogonUser( actualUserName, domainName, credential, Win32.LOGON32_LOGON_NETWORK, Win32.LOGON32_PROVIDER_DEFAULT, out token );
 			if ( !loginSuccess )
 			{
 				throw new Win32Exception( Marshal.GetLastWin32Error() );
@@ -350,8 +348,7 @@ namespace QuabeNix.Foundation
 			if ( !Win32.InitiateSystemShutdown( computer, message, timer, true, restart ) )
 			{
 				int errorCode = Marshal.GetLastWin32Error();
-				const int ERROR_BAD_NET_NAME = 53;
-				if ( errorCode == ERROR_BAD_NET_NAME )
+				if ( errorCode == Win32ErrorCodes.ERROR_BAD_NETPATH )
 				{
 					throw new InvalidOperationException( "Shutdown failed: Unknown computer" );
 				}
