@@ -242,23 +242,23 @@ namespace QuabeNix.Foundation.ActiveDirectory
             }
             pathList.Add(buf);
 
-            var nice = "";
+            var domainName = "";
             foreach (var entry in pathList)
             {
                 var e = entry;
                 if (!e.StartsWith("dc=", StringComparison.CurrentCultureIgnoreCase))
                     continue;
-                if (nice != "")
-                    nice += '.';
+                if (domainName != "")
+                    domainName += '.';
                 var idx = e.IndexOf("=");
                 if (idx > -1)
                     e = e.Substring(idx + 1);
 
                 e = e.Replace("\\", "\\\\").Replace("/", "\\/");
-                nice += e;
+                domainName += e;
             }
 
-            return nice;
+            return domainName;
         }
 
         public Guid ParentGuid

@@ -168,8 +168,8 @@ namespace QuabeNix.Foundation.ActiveDirectory
 		{
 			using (var rootDse = GetDirectoryEntry("RootDSE"))
 			{
-				var schemaNamingContext = Types.MakeString(rootDse.Properties["configurationNamingContext"].Value);
-				var schemaPath = Formatting.FormatWith("CN=Schema,{0}", schemaNamingContext);
+				var configurationNamingContext = Types.MakeString(rootDse.Properties["configurationNamingContext"].Value);
+				var schemaPath = Formatting.FormatWith("CN=Schema,{0}", configurationNamingContext);
 				var schema = GetDirectoryEntry(schemaPath);
 
 				try
