@@ -282,13 +282,13 @@ namespace QuabeNix.Foundation
 						else
 						{
 							// Assign for Shutdown
-							var token_privilege = new Win32.TOKEN_PRIVILEGES {
+							var tokenPrivileges = new Win32.TOKEN_PRIVILEGES {
 								privilegeCount = 1,
 								theLuid = luid,
 								attributes = Win32.SE_PRIVILEGE_ENABLED
 							};
 
-							if ( !Win32.AdjustTokenPrivileges( token, false, ref token_privilege, 0, 0, 0 ) )
+							if ( !Win32.AdjustTokenPrivileges( token, false, ref tokenPrivileges, 0, 0, 0 ) )
 							{
 								Log.Current.Warning( new Win32Exception( Marshal.GetLastWin32Error() ), "Unable to adjust privileges for local reboot - Unable to adjust token privilege" );
 							}

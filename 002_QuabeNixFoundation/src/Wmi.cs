@@ -69,12 +69,12 @@ namespace QuabeNix.Foundation
 
                 else if (prop.Type == CimType.String && prop.IsArray && value is string[])
                 {
-                    var actuallyTexts = (string[])value;
+                    var texts = (string[])value;
 
-                    for (int i = 0; i < actuallyTexts.Length; i++)
-                        actuallyTexts[i] = CleanSpecialCharacters(actuallyTexts[i]);
+                    for (int i = 0; i < texts.Length; i++)
+                        texts[i] = CleanSpecialCharacters(texts[i]);
 
-                    value = actuallyTexts;
+                    value = texts;
                 }
 
                 row[prop.Name] = value;
