@@ -554,15 +554,15 @@ namespace QuabeNix.Foundation
             if (match.Success)
             {
                 string columnName = match.Groups[1].Value;
-                string nameIndicator = match.Groups[2].Value;
+                string keyIndicator = match.Groups[2].Value;
                 string columnType = match.Groups[3].Value;
 
-                if (nameIndicator == "=")
+                if (keyIndicator == "=")
                 {
-                    nameIndicator = "primary key";
+                    keyIndicator = "primary key";
                 }
 
-                return Formatting.FormatWith("{0} {1} {2}", columnName, columnType, nameIndicator);
+                return Formatting.FormatWith("{0} {1} {2}", columnName, columnType, keyIndicator);
             }
 
             match = Regex.Match(columnDefinition, @"(.+?)(\+|\#|\$|\@|\*|\?|\%)(\?|-|=)?");
@@ -570,9 +570,9 @@ namespace QuabeNix.Foundation
             {
                 string columnName = match.Groups[1].Value;
                 string shortSql = match.Groups[2].Value;
-                string notnull = match.Groups[3].Value;
-                bool allowNull = notnull.IsOneOf("-", "?");
-                bool primaryKey = notnull == "=";
+                string nullOrKeyMarker = match.Groups[3].Value;
+                bool allowNull = nullOrKeyMarker.IsOneOf("-", "?");
+                bool primaryKey = nullOrKeyMarker == "=";
 
                 if (shortSql == "+")
                 {
@@ -729,16 +729,16 @@ namespace QuabeNix.Foundation
                 string fieldName = string.Format(CultureInfo.CurrentCulture, "@{0}", i);
                 if (parameters[i] is IEnumerable && !(parameters[i] is string) && !(parameters[i] is byte[]))
                 {
-                    var stringList = new List<string>();
+                    var arrayFieldNames = new List<string>();
                     foreach (var item in (IEnumerable) parameters[i])
                     {
                         string arrayFieldName = string.Format(CultureInfo.CurrentCulture, "@{0}_{1}", i,
-                            stringList.Count);
-                        stringList.Add(arrayFieldName);
+                            arrayFieldNames.Count);
+                        arrayFieldNames.Add(arrayFieldName);
                         object parameter = ParameterConstructor.Invoke(new[] {arrayFieldName, item ?? DBNull.Value});
                         command.Parameters.Add(parameter);
                     }
-                    string paramList = String.Join(",", stringList.ToArray());
+                    string paramList = String.Join(",", arrayFieldNames.ToArray());
                     sql = Regex.Replace(sql,
                         string.Format(CultureInfo.CurrentCulture, "{0}([^0-9]|$)", fieldName),
                         string.Format(CultureInfo.CurrentCulture, "{0}$1", paramList));
