@@ -96,7 +96,7 @@ namespace QuabeNix.Foundation.Integration {
                 Server.BeginErrorReadLine();
 
                 var output = GetOutput();
-                Version = (output.GetAttribute("Version")).MakeVersion();
+                Version = output.GetAttribute("Version").MakeVersion();
 
                 if (Version == null)
                     throw new IntegrationUnexpectedOutputException(output.ToString());
