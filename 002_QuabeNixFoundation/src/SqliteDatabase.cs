@@ -340,8 +340,7 @@ namespace QuabeNix.Foundation
         /// <returns>Reference to a valid <see cref="DbCommand" /> object</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DbCommand CreateCommand() {
-            DbCommand command = Connection.CreateCommand();
-            return command;
+            return Connection.CreateCommand();
         }
 
         /// <summary>
@@ -555,15 +554,15 @@ namespace QuabeNix.Foundation
             if (match.Success)
             {
                 string columnName = match.Groups[1].Value;
-                string nameIndicator = match.Groups[2].Value;
+                string keyIndicator = match.Groups[2].Value;
                 string columnType = match.Groups[3].Value;
 
-                if (nameIndicator == "=")
+                if (keyIndicator == "=")
                 {
-                    nameIndicator = "primary key";
+                    keyIndicator = "primary key";
                 }
 
-                return Formatting.FormatWith("{0} {1} {2}", columnName, columnType, nameIndicator);
+                return Formatting.FormatWith("{0} {1} {2}", columnName, columnType, keyIndicator);
             }
 
             match = Regex.Match(columnDefinition, @"(.+?)(\+|\#|\$|\@|\*|\?|\%)(\?|-|=)?");
@@ -571,9 +570,9 @@ namespace QuabeNix.Foundation
             {
                 string columnName = match.Groups[1].Value;
                 string shortSql = match.Groups[2].Value;
-                string notnull = match.Groups[3].Value;
-                bool allowNull = notnull.IsOneOf("-", "?");
-                bool primaryKey = notnull == "=";
+                string nullOrKeyMarker = match.Groups[3].Value;
+                bool allowNull = nullOrKeyMarker.IsOneOf("-", "?");
+                bool primaryKey = nullOrKeyMarker == "=";
 
                 if (shortSql == "+")
                 {
@@ -649,8 +648,7 @@ namespace QuabeNix.Foundation
         /// <returns>row ID of the new object</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public RowId GetLastInsertRowId() {
-            RowId rowId = QueryRowId("select last_insert_rowid()");
-            return rowId;
+            return QueryRowId("select last_insert_rowid()");
         }
 
         private static void GetTempDllsPaths() {
@@ -658,32 +656,32 @@ namespace QuabeNix.Foundation
                 ? "64"
                 : "32";
 
-          string directoryPath = Path.Combine(AppInfo.Executing.AssemblyDirectory,"System.Data.SQLite{0}.dll");
-            directoryPath = Formatting.FormatWith(directoryPath,SystemInfo.Is64Bit ? "64" : "32");
-      string directoryPath2 = Path.Combine(AppInfo.Executing.AssemblyDirectory,"SQLite.Interop{0}.dll");
-            directoryPath2 = Formatting.FormatWith(directoryPath2,
+          string bundledMainFileName = Path.Combine(AppInfo.Executing.AssemblyDirectory,"System.Data.SQLite{0}.dll");
+            bundledMainFileName = Formatting.FormatWith(bundledMainFileName,SystemInfo.Is64Bit ? "64" : "32");
+      string bundledInteropFileName = Path.Combine(AppInfo.Executing.AssemblyDirectory,"SQLite.Interop{0}.dll");
+            bundledInteropFileName = Formatting.FormatWith(bundledInteropFileName,
                 SystemInfo.Is64Bit
                     ? "64"
                     : "32");
 
 
-            if (File.Exists(directoryPath) && File.Exists(directoryPath2))
+            if (File.Exists(bundledMainFileName) && File.Exists(bundledInteropFileName))
             {
                 _dllMainFileName =
                     FileSystem.CombinePath(Path.GetTempPath(), Formatting.FormatWith("SQLite{0}", platform),
                         "System.Data.SQLite.dll");
                 FileSystem.CreateFullDirectory(Path.GetDirectoryName(_dllMainFileName));
                 //  When the DLL names match, and the timestamps match, skip creation of DLL file
-                if (!File.Exists(_dllMainFileName) || new FileInfo(_dllMainFileName).LastWriteTime != new FileInfo(directoryPath).LastWriteTime)
+                if (!File.Exists(_dllMainFileName) || new FileInfo(_dllMainFileName).LastWriteTime != new FileInfo(bundledMainFileName).LastWriteTime)
                 {
-                    File.Copy(directoryPath, _dllMainFileName, true);
+                    File.Copy(bundledMainFileName, _dllMainFileName, true);
                 }
 
                 _dllInteropFileName = FileSystem.CombinePath(Path.GetTempPath(),
                     Formatting.FormatWith("SQLite{0}", platform), "SQLite.Interop.dll");
-                if (!File.Exists(_dllInteropFileName) || new FileInfo(_dllInteropFileName).LastWriteTime != new FileInfo(directoryPath2).LastWriteTime)
+                if (!File.Exists(_dllInteropFileName) || new FileInfo(_dllInteropFileName).LastWriteTime != new FileInfo(bundledInteropFileName).LastWriteTime)
                 {
-                    File.Copy(directoryPath2, _dllInteropFileName, true);
+                    File.Copy(bundledInteropFileName, _dllInteropFileName, true);
                 }
             }
         }
@@ -713,9 +711,7 @@ namespace QuabeNix.Foundation
                 fields, values);
             Execute(sql, parameters);
 
-            var ret = GetLastInsertRowId();
-
-            return ret;
+            return GetLastInsertRowId();
         }
 
         /// <summary>Generate a new <see cref="DbCommand" /> to execute</summary>
@@ -733,16 +729,16 @@ namespace QuabeNix.Foundation
                 string fieldName = string.Format(CultureInfo.CurrentCulture, "@{0}", i);
                 if (parameters[i] is IEnumerable && !(parameters[i] is string) && !(parameters[i] is byte[]))
                 {
-                    var stringList = new List<string>();
+                    var arrayFieldNames = new List<string>();
                     foreach (var item in (IEnumerable) parameters[i])
                     {
                         string arrayFieldName = string.Format(CultureInfo.CurrentCulture, "@{0}_{1}", i,
-                            stringList.Count);
-                        stringList.Add(arrayFieldName);
+                            arrayFieldNames.Count);
+                        arrayFieldNames.Add(arrayFieldName);
                         object parameter = ParameterConstructor.Invoke(new[] {arrayFieldName, item ?? DBNull.Value});
                         command.Parameters.Add(parameter);
                     }
-                    string paramList = String.Join(",", stringList.ToArray());
+                    string paramList = String.Join(",", arrayFieldNames.ToArray());
                     sql = Regex.Replace(sql,
                         string.Format(CultureInfo.CurrentCulture, "{0}([^0-9]|$)", fieldName),
                         string.Format(CultureInfo.CurrentCulture, "{0}$1", paramList));
@@ -786,7 +782,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public bool QueryBoolean(string sql, params object[] parameters) {
-            return (bool) QueryScalar(sql, parameters).MakeBool();
+            return QueryScalar(sql, parameters).MakeBool();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -795,7 +791,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public bool? QueryBoolean0(string sql, params object[] parameters) {
-            return (bool?) QueryScalar(sql, parameters).MakeBool0();
+            return QueryScalar(sql, parameters).MakeBool0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -804,7 +800,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DateTime QueryDateTime(string sql, params object[] parameters) {
-            return (DateTime) QueryScalar(sql, parameters).MakeDateTime();
+            return QueryScalar(sql, parameters).MakeDateTime();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -813,7 +809,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public DateTime? QueryDateTime0(string sql, params object[] parameters) {
-            return (DateTime?) QueryScalar(sql, parameters).MakeDateTime0();
+            return QueryScalar(sql, parameters).MakeDateTime0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -822,7 +818,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public decimal QueryDecimal(string sql, params object[] parameters) {
-            return (decimal) QueryScalar(sql, parameters).MakeDecimal();
+            return QueryScalar(sql, parameters).MakeDecimal();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -831,7 +827,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public decimal? QueryDecimal0(string sql, params object[] parameters) {
-            return (decimal?) QueryScalar(sql, parameters).MakeDecimal0();
+            return QueryScalar(sql, parameters).MakeDecimal0();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set</summary>
@@ -867,7 +863,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public int QueryInt(string sql, params object[] parameters) {
-            return (int) QueryScalar(sql, parameters).MakeInt();
+            return QueryScalar(sql, parameters).MakeInt();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -876,7 +872,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public int? QueryInt0(string sql, params object[] parameters) {
-            return (int?) QueryScalar(sql, parameters).MakeInt0();
+            return QueryScalar(sql, parameters).MakeInt0();
         }
 
         /// <summary>Enumerates query in this collection</summary>
@@ -894,7 +890,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public long QueryLong(string sql, params object[] parameters) {
-            return (long) QueryScalar(sql, parameters).MakeLong();
+            return QueryScalar(sql, parameters).MakeLong();
         }
 
         /// <summary>Execute a SQL statement and return first col from first row from result set; then cast the value to the specified type.</summary>
@@ -903,7 +899,7 @@ namespace QuabeNix.Foundation
         /// <returns>cast value, if value is null, return null</returns>
         /// <exception cref="SqliteException">SqliteException</exception>
         public long? QueryLong0(string sql, params object[] parameters) {
-            return (long?) QueryScalar(sql, parameters).MakeLong0();
+            return QueryScalar(sql, parameters).MakeLong0();
         }
 
         /// <summary>Enumerates query in this collection</summary>

@@ -53,9 +53,7 @@ namespace QuabeNix.Foundation.Integration {
             lock (server) {
                 server.SendCommand(command);
 
-                var result = server.GetOutput();
-
-                return result;
+                return server.GetOutput();
             }
         }
 
@@ -98,7 +96,7 @@ namespace QuabeNix.Foundation.Integration {
                 Server.BeginErrorReadLine();
 
                 var output = GetOutput();
-                Version = (output.GetAttribute("Version")).MakeVersion();
+                Version = output.GetAttribute("Version").MakeVersion();
 
                 if (Version == null)
                     throw new IntegrationUnexpectedOutputException(output.ToString());
