@@ -28,27 +28,27 @@ namespace QuabeNix.QuaneVik
 			{
 				try
 				{
-					TargetViewModel notPinged = GetPendingLookup();
-					if(notPinged != null)
+					TargetViewModel target = GetPendingLookup();
+					if(target != null)
 					{
-						_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged));
+						_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(target));
 						try
 						{
-							IPHostEntry ipHostEntry = Dns.GetHostEntry(notPinged.Name);
-							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, ipHostEntry));
+							IPHostEntry ipHostEntry = Dns.GetHostEntry(target.Name);
+							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(target, ipHostEntry));
 							continue;
 						}
 						catch(Exception ex)
 						{
 							if(ex is SocketException)
 							{
-								if(((SocketException)ex).ErrorCode.IsOneOf(11004, 11001))
+								if(((SocketException)ex).ErrorCode.IsOneOf((int)SocketError.NoData, (int)SocketError.HostNotFound))
 								{
-									_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, new Exception("Computer not found in DNS")));
+									_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(target, new Exception("Computer not found in DNS")));
 									continue;
 								}
 							}
-							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(notPinged, ex));
+							_dnsLookupWorker.ReportProgress(0, new DnsLookupViewModel(target, ex));
 							continue;
 						}
 					}
