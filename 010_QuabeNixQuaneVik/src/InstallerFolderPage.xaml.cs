@@ -147,13 +147,13 @@ namespace QuabeNix.QuaneVik
 		}
 
 		// Can execute the open command
-		private void OpenInstalleCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+		private void OpenInstallerCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			e.CanExecute = IsLoaded && SelectedInstallers.Count() == 1;
 		}
 
 		// Gives focus to the selected installer
-		private void OpenInstalleCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+		private void OpenInstallerCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			App.MainWindow.Tree.SelectNode(SelectedInstallers.First());
 		}
