@@ -54,7 +54,7 @@ namespace QuabeNix.QuaneVik
 
 		private ListCollectionView View
 		{
-			get { return (ListCollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(List.ItemsSource); }
+			get { return (ListCollectionView)CollectionViewSource.GetDefaultView(List.ItemsSource); }
 		}
 
 		private void AbortDeploymentCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -64,7 +64,7 @@ namespace QuabeNix.QuaneVik
 
 		private void AbortDeploymentCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			QuabeNix.Foundation.Windows.Prompt.ShowWaitPointer();
+			Prompt.ShowWaitPointer();
 			try
 			{
 				var computers = e.Parameter.MakeBool() ? Deployment.Computers : SelectedComputers;
@@ -72,7 +72,7 @@ namespace QuabeNix.QuaneVik
 			}
 			catch (Exception ex)
 			{
-				QuabeNix.Foundation.Windows.Prompt.Warning(ex);
+				Prompt.Warning(ex);
 			}
 		}
 
@@ -271,7 +271,7 @@ namespace QuabeNix.QuaneVik
 			((System.Collections.Specialized.INotifyCollectionChanged)Deployment.Installer.Deployments).CollectionChanged += Deployments_CollectionChanged;
 		}
 
-		private void computer_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		private void computer_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (Filter == null)
 			{

@@ -28,12 +28,12 @@ namespace QuabeNix.QuaneVik
 		public static bool EditInstaller(Window owner, InstallerViewModel installer)
 		{
 			Prompt.ShowWaitPointer();
-			var wnd = new InstallerWindow
+			var window = new InstallerWindow
 			{
 				Owner = owner,
 				DataContext = installer,
 			};
-			return wnd.ShowDialog() == true;
+			return window.ShowDialog() == true;
 		}
 
 		// Can execute the save command

@@ -713,8 +713,7 @@ namespace QuabeNix.QuaneVik
 				{
 					Prompt.ShowWaitPointer();
 					runningDeployments.ForEach(item => item.AbortAll());
-					var waitInterval = TimeSpan.FromSeconds(10);
-					Threads.WaitFor(waitInterval, () => runningDeployments.All(item => item.IsFinished));
+					Threads.WaitFor(TimeSpan.FromSeconds(10), () => runningDeployments.All(item => item.IsFinished));
 				}
 				else
 				{
