@@ -41,11 +41,11 @@ namespace QuabeNix.RemoteAdminRepair.Engine.Tests {
 		private static HashSet<string> GetShareNames() {
 
 			var result = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
+			var resumeHandle = 0;
 			var entriesRead = 0;
-			var read = 0;
-			var total = 0;
+			var totalEntries = 0;
 			var buffer = IntPtr.Zero;
-			var status = QuabeNix.Foundation.Win32.NetShareEnum(null, 0, ref buffer, -1, ref read, ref total, ref entriesRead);
+			var status = QuabeNix.Foundation.Win32.NetShareEnum(null, 0, ref buffer, -1, ref entriesRead, ref totalEntries, ref resumeHandle);
 
 			if (status == NERR_ServerNotStarted) {
 
@@ -57,7 +57,7 @@ namespace QuabeNix.RemoteAdminRepair.Engine.Tests {
 				case ERROR_MORE_DATA:
 				case NERR_Success:
 
-					for (var i = 0; i < read; i++) {
+					for (var i = 0; i < entriesRead; i++) {
 
 						var item = new IntPtr(buffer.ToInt64() + Marshal.SizeOf(buffer) * i);
 						var ptr = Marshal.ReadIntPtr(item);
