@@ -10,9 +10,9 @@ namespace QuabeNix.RemoteAdminRepair.Engine.Repairs {
 		protected override void Execute() {
 
 			var type = Type.GetTypeFromProgID("HNetCfg.FwMgr");
-			var obj = Activator.CreateInstance(type);
+			var firewallManager = Activator.CreateInstance(type);
 
-			var localPolicy = type.InvokeMember("LocalPolicy", BindingFlags.GetProperty, null, obj, new object[0], CultureInfo.CurrentCulture);
+			var localPolicy = type.InvokeMember("LocalPolicy", BindingFlags.GetProperty, null, firewallManager, new object[0], CultureInfo.CurrentCulture);
 			var currentProfile = localPolicy.GetType().InvokeMember("CurrentProfile", BindingFlags.GetProperty, null, localPolicy, new object[0], CultureInfo.CurrentCulture);
 			var services = currentProfile.GetType().InvokeMember("Services", BindingFlags.GetProperty, null, currentProfile, new object[0], CultureInfo.CurrentCulture);
 			var fileSharing = services.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, services, new object[] { 0 }, CultureInfo.CurrentCulture);

@@ -16,13 +16,13 @@ namespace QuabeNix.RemoteAdminRepair.Engine.Tests {
 		protected override void Execute() {
 
 			var type = Type.GetTypeFromProgID("HNetCfg.FwMgr");
-			var obj = Activator.CreateInstance(type);
+			var firewallManager = Activator.CreateInstance(type);
 
-			var localPolicy = type.InvokeMember("LocalPolicy", BindingFlags.GetProperty, null, obj, new object[0], CultureInfo.CurrentCulture);
+			var localPolicy = type.InvokeMember("LocalPolicy", BindingFlags.GetProperty, null, firewallManager, new object[0], CultureInfo.CurrentCulture);
 			var currentProfile = localPolicy.GetType().InvokeMember("CurrentProfile", BindingFlags.GetProperty, null, localPolicy, new object[0], CultureInfo.CurrentCulture);
-			var domainFirewallEnabled = currentProfile.GetType().InvokeMember("FirewallEnabled", BindingFlags.GetProperty, null, currentProfile, new object[0], CultureInfo.CurrentCulture).MakeBool();
+			var firewallEnabled = currentProfile.GetType().InvokeMember("FirewallEnabled", BindingFlags.GetProperty, null, currentProfile, new object[0], CultureInfo.CurrentCulture).MakeBool();
 
-			if (!domainFirewallEnabled) {
+			if (!firewallEnabled) {
 
 				return;
 			}
