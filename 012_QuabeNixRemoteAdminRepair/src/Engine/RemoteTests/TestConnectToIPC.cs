@@ -23,7 +23,7 @@ namespace QuabeNix.RemoteAdminRepair.Engine.RemoteTests {
                 RemoteName = @"\\{0}\ipc$".FormatWith(Network.MakeUncName(Processor.ComputerName)),
             };
 
-            var result = Win32.WNetAddConnection2(resource, Processor.GetPassword(), Processor.UserName, 4);
+            var result = Win32.WNetAddConnection2(resource, Processor.GetPassword(), Processor.UserName, Win32.CONNECT_TEMPORARY);
 
             if (result != 0) {
 
