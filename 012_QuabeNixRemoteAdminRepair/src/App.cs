@@ -52,7 +52,7 @@ namespace QuabeNix.RemoteAdminRepair
 			{
 				try
 				{
-					Password = QuabeNix.Foundation.Encryption.ToSecureString( Foundation.Encryption.UnprotectForUser( args[ 2 ] ) );
+					Password = Encryption.ToSecureString( Encryption.UnprotectForUser( args[ 2 ] ) );
 					UserName = args[ 1 ];
 				}
 				catch ( Exception ex )
