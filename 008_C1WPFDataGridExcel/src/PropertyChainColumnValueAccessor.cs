@@ -32,19 +32,18 @@ namespace C1.WPF.DataGrid.Excel {
 				return obj;
 			}
 
-			for (object currValue = obj;; ) {
-				foreach (string propName in propChain) {
-					if (currValue == null) {
-						return null;
-					}
-					var prop = TypeDescriptor.GetProperties(currValue)[propName];
-					if (prop == null) {
-						return null;
-					}
-					currValue = prop.GetValue(currValue);
+			object currValue = obj;
+			foreach (string propName in propChain) {
+				if (currValue == null) {
+					return null;
 				}
-				return currValue;
+				var prop = TypeDescriptor.GetProperties(currValue)[propName];
+				if (prop == null) {
+					return null;
+				}
+				currValue = prop.GetValue(currValue);
 			}
+			return currValue;
 		}
 	}
 }
