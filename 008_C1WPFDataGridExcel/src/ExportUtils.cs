@@ -18,7 +18,7 @@ namespace C1.WPF.DataGrid.Excel {
 		}
 
 		public static BindingPathComplexity GetBindingPathComplexity(string path) {
-			if (string.IsNullOrEmpty(path ?? "")) {
+			if (string.IsNullOrEmpty(path)) {
 				return BindingPathComplexity.Empty;
 			}
 
