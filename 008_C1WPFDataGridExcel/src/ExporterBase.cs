@@ -13,7 +13,7 @@ namespace C1.WPF.DataGrid.Excel
         /// Creates new instance of ExporterBase.
         /// </summary>
         /// <param name="dataGrid">
-        /// Souece c1dataGrid.
+        /// Source C1DataGrid.
         /// </param>        
         /// <param name="options">
         /// Save options.
