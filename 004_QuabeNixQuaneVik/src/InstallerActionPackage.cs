@@ -80,23 +80,23 @@ namespace QuabeNix.QuaneVik
         {
             get
             {
-                var flagPatch = "";
+                var flagOperation = "";
                 if(this.Kind == PackageKind.Msp)
                 {
-                    flagPatch = "/p";
+                    flagOperation = "/p";
                 }
                 else
                 {
                     switch (this.MsiOperation)
                     {
                         case MsiOperation.Install:
-                            flagPatch = "/i";
+                            flagOperation = "/i";
                             break;
                         case MsiOperation.Repair:
-                            flagPatch = "/f";
+                            flagOperation = "/f";
                             break;
                         case MsiOperation.Uninstall:
-                            flagPatch = "/x";
+                            flagOperation = "/x";
                             break;
                     }
                 }
@@ -124,10 +124,10 @@ namespace QuabeNix.QuaneVik
                 switch (this.Kind)
                 {
                     case PackageKind.Msi:
-                        return "{0} \"{1}\" ALLUSERS=1 {2} {3} {4}".FormatWith(flagPatch, fileName, flagQuiet, flagRestart, this.Parameters);
+                        return "{0} \"{1}\" ALLUSERS=1 {2} {3} {4}".FormatWith(flagOperation, fileName, flagQuiet, flagRestart, this.Parameters);
 
                     case PackageKind.Msp:
-                        return "{0} \"{1}\" {2} {3} {4}".FormatWith(flagPatch, fileName, flagQuiet, flagRestart, this.Parameters);
+                        return "{0} \"{1}\" {2} {3} {4}".FormatWith(flagOperation, fileName, flagQuiet, flagRestart, this.Parameters);
 
                     case PackageKind.Msu:
                         return "\"{0}\" {1} {2} {3}".FormatWith(fileName, flagQuiet, flagRestart, this.Parameters);

@@ -61,12 +61,12 @@ namespace QuabeNix.QuaneVik
                     this.ClearFinishedDeployments();
                     this.ProcessAborts();
 
-                    Thread.Sleep(System.TimeSpan.FromSeconds(1));
+                    Thread.Sleep(TimeSpan.FromSeconds(1));
                 }
                 catch (Exception e)
                 {
                     Log.Current.Error(e);
-                    Thread.Sleep(System.TimeSpan.FromSeconds(10));
+                    Thread.Sleep(TimeSpan.FromSeconds(10));
                 }
             }
 
