@@ -236,7 +236,7 @@ namespace QuabeNix.QuaneVik
                 throw new MsuUpdateDoesNotApplyException(computerName, this.FileName);
             }
 
-            if (this.Kind == PackageKind.Msu && returnCode == 5)
+            if (this.Kind == PackageKind.Msu && returnCode == Win32ErrorCodes.ERROR_ACCESS_DENIED)
             {
                 throw new MsuUpdateAccessDeniedException(computerName, this.FileName);
             }
