@@ -30,11 +30,9 @@ namespace QuabeNix.Runner
             if (!Directory.Exists(RemoteCachePath))
                 FileSystem.CreateFullDirectory(RemoteCachePath);
 
-            string fileAccessPath;
             foreach (Guid guid in CopiedFiles.Keys.ToArray())
             {
-                fileAccessPath = CopiedFiles[guid];
-                File.Move(fileAccessPath, Path.Combine(RemoteCachePath, guid.ToString()));
+                File.Move(CopiedFiles[guid], Path.Combine(RemoteCachePath, guid.ToString()));
                 CopiedFiles.Remove(guid);
             }
         }
