@@ -10,8 +10,7 @@ namespace QuabeNix.BriroTro
         public static FilterGroup Parse(string text, FilterParserInfo info)
         {
             var tokens = Tokenize(text);
-            var result = new FilterGroup(tokens, info, true);
-            return result;
+            return new FilterGroup(tokens, info, true);
         }
 
         #endregion

@@ -25,8 +25,7 @@ namespace QuabeNix.BriroTro
         {
             if (!args.Name.StartsWith("System.Data.SqlServerCe"))
                 return null;
-            var isp = System.IO.Path.Combine(InstallRoot, "System.Data.SqlServerCe.dll");
-            return Assembly.LoadFrom(isp);
+            return Assembly.LoadFrom(System.IO.Path.Combine(InstallRoot, "System.Data.SqlServerCe.dll"));
         }
 
         static XElement[] GetAllCollectionXml()
