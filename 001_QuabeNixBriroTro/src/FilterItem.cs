@@ -20,31 +20,31 @@ namespace QuabeNix.BriroTro
 
         public FilterItem(Queue<FilterToken> tokens, FilterParserInfo info)
         {
-            var tlist = new List<FilterToken>();
-            var loopBreak = false;
+            var itemTokens = new List<FilterToken>();
+            var endsAtConjunction = false;
             while (tokens.Count > 0)
             {
-                var check = tokens.Peek();
-                if (check.Value == "(")
+                var nextToken = tokens.Peek();
+                if (nextToken.Value == "(")
                 {
                     throw new InvalidOperationException(Formatting.FormatWith("Unexpected parenthesis at {0}",
-                                                                              check.Index));
+                                                                              nextToken.Index));
                 }
-                if (check.Value == ")")
+                if (nextToken.Value == ")")
                 {
                     break;
                 }
-                if (check.Value == "and" || check.Value == "or")
+                if (nextToken.Value == "and" || nextToken.Value == "or")
                 {
-                    loopBreak = true;
+                    endsAtConjunction = true;
                     break;
                 }
-                tlist.Add(tokens.Dequeue());
+                itemTokens.Add(tokens.Dequeue());
             }
-            if (loopBreak)
+            if (endsAtConjunction)
                 _conjunction = tokens.Dequeue();
-            if (tlist.Count > 0)
-                FieldName = tlist[0];
+            if (itemTokens.Count > 0)
+                FieldName = itemTokens[0];
             var fieldName = FieldName.Value.ToLower();
             if (fieldName.StartsWith("[")
                 && fieldName.EndsWith("]")
@@ -58,9 +58,9 @@ namespace QuabeNix.BriroTro
                                                                           FieldName.Index));
             }
             Field = info.Fields[fieldName];
-            if (tlist.Count > 1)
+            if (itemTokens.Count > 1)
             {
-                _operatorToken = tlist[1];
+                _operatorToken = itemTokens[1];
                 Operator = FilterOperator.GetFilterOperator(Field.Type, _operatorToken.Value);
                 if (Operator == null)
                 {
@@ -68,9 +68,9 @@ namespace QuabeNix.BriroTro
                                                                               _operatorToken.Value,
                                                                               _operatorToken.Index));
                 }
-                if (tlist.Count > 2)
+                if (itemTokens.Count > 2)
                 {
-                    Value = tlist[2];
+                    Value = itemTokens[2];
                     if (Value.Value.Length < 2
                         || !Value.Value.StartsWith("'")
                         || !Value.Value.EndsWith("'"))
