@@ -115,7 +115,7 @@ namespace QuabeNix.BriroTro
                 Operators.FirstOrDefault(item => item.FieldType == type && item.Name == name);
         }
 
-        public static FilterOperator GetSiimpleFilterOperator(string type, string name)
+        public static FilterOperator GetSimpleFilterOperator(string type, string name)
         {
             return Operators.FirstOrDefault(item => item.FieldType == type && item.SimpleForm == name);
         }
