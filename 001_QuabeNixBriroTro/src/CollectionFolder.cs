@@ -33,10 +33,10 @@ namespace QuabeNix.BriroTro
         {
             if (Rollup == "none")
                 return "1=0";
-            var children = (OpenChildren(Id)).Select(item => item.GetFilterSql(collectionStack)).ToArray();
+            var children = OpenChildren(Id).Select(item => item.GetFilterSql(collectionStack)).ToArray();
             var conjunction = Rollup == "all" ? " and " : " or ";
             if (children.Length == 0) children = new[] { "1=0" };
-            return (Formatting.FormatWith("({0})", Types.Join(conjunction, children)));
+            return Formatting.FormatWith("({0})", Types.Join(conjunction, children));
         }
 
         #endregion
