@@ -30,13 +30,13 @@ namespace QuabeNix.BriroTro
         {
             get
             {
-                var current = Types.MakeString(Registry.GetValue(
+                var registeredFileName = Types.MakeString(Registry.GetValue(
                                                    @"HKEY_CURRENT_USER\SOFTWARE\Pelrilor\QuabeNix",
                                                    "Main Database", ""));
 
-                if (current != "")
+                if (registeredFileName != "")
                 {
-                    return current;
+                    return registeredFileName;
                 }
 
                 var dbPath = Types.MakeString(Environment.GetEnvironmentVariable("AADBPath"));

@@ -50,14 +50,14 @@ namespace QuabeNix.BriroTro
 
         static object[] GetAllComputersXml(int collectionId)
         {
-            var c = Collection.Open(collectionId);
-            if (null == c)
+            var collection = Collection.Open(collectionId);
+            if (null == collection)
                 return new object[0];
 
             var list = new List<string>();
             using (var cmd = Database.Current.CreateCommand())
             {
-                cmd.CommandText = "select Name from Computer where ({0})".FormatWith(c.GetFilterSql());
+                cmd.CommandText = "select Name from Computer where ({0})".FormatWith(collection.GetFilterSql());
                 using (var r = cmd.ExecuteReader())
                 {
                     while (r.Read())
