@@ -214,10 +214,10 @@ namespace C1.WPF.Excel
 			{
 				while (true)
 				{
-					ObjectSubType type1 = (ObjectSubType)br.ReadInt16();
-					int size1 = br.ReadInt16();
+					ObjectSubType subType = (ObjectSubType)br.ReadInt16();
+					int subTypeSize = br.ReadInt16();
 					long position = br.Position;
-					switch (type1)
+					switch (subType)
 					{
 						case ObjectSubType.End:
 							return retVal;
@@ -235,10 +235,10 @@ namespace C1.WPF.Excel
 							}
 						case ObjectSubType.Button:
 							{
-								if (size1 == 0)
+								if (subTypeSize == 0)
 								{
 									XLPictureShape shape = null;
-									ObjectType type2 = (ObjectType)(byte)br.ReadInt16();
+									ObjectType objectType = (ObjectType)(byte)br.ReadInt16();
 									br.ReadInt16(); // Object ID
 									br.ReadInt16(); // Option flags
 									short fromCol = br.ReadInt16(); // From Col
@@ -250,7 +250,7 @@ namespace C1.WPF.Excel
 									short toRow = br.ReadInt16(); // To Row
 									short toY = br.ReadInt16(); // To Y;
 									br.ReadInt16();	// Reserved
-									if (type2 == ObjectType.Picture)
+									if (objectType == ObjectType.Picture)
 									{
 										XLSheet sheet = _owner as XLSheet;
 										int imageCount = Book._images.Count;
@@ -285,7 +285,7 @@ namespace C1.WPF.Excel
 									return true;
 								}
 								else
-									_subTypes.Add(type1, br.ReadBytes(size1));
+									_subTypes.Add(subType, br.ReadBytes(subTypeSize));
 								break;
 							}
 						case ObjectSubType.Macro:
@@ -301,13 +301,13 @@ namespace C1.WPF.Excel
 						case ObjectSubType.EditControlData:
 						case ObjectSubType.GroupMarker:
 							{
-								_subTypes.Add(type1, br.ReadBytes(size1));
+								_subTypes.Add(subType, br.ReadBytes(subTypeSize));
 								break;
 							}
 						case ObjectSubType.ListBoxData:
 							return false;
 					}
-					br.Position = position + size1;
+					br.Position = position + subTypeSize;
 				}
 			}
 			finally
@@ -368,24 +368,24 @@ namespace C1.WPF.Excel
 						stream.WriteByte((byte)'B');
 						stream.WriteByte((byte)'M');
 
-                        uint iite = (uint)imgSize + 14;
+                        uint headerValue = (uint)imgSize + 14;
 
-						stream.WriteByte((byte)(iite & 255));
-						stream.WriteByte((byte)((iite >> 8) & 255));
-						stream.WriteByte((byte)((iite >> 16) & 255));
-						stream.WriteByte((byte)((iite >> 24) & 255));
+						stream.WriteByte((byte)(headerValue & 255));
+						stream.WriteByte((byte)((headerValue >> 8) & 255));
+						stream.WriteByte((byte)((headerValue >> 16) & 255));
+						stream.WriteByte((byte)((headerValue >> 24) & 255));
 						stream.WriteByte(0);
 						stream.WriteByte(0);
 						stream.WriteByte(0);
 						stream.WriteByte(0);
-						int bi_size = (int)(buf[0] + (buf[1] << 8) + (buf[2] << 16) + (buf[3] << 24));
-						int biClrUsed = (int)(buf[32] + (buf[33] << 8) + (buf[34] << 16) + (buf[35] << 24));
-						iite = (uint)(bi_size + 4 * biClrUsed + 14);
+						int bi_size = buf[0] + (buf[1] << 8) + (buf[2] << 16) + (buf[3] << 24);
+						int biClrUsed = buf[32] + (buf[33] << 8) + (buf[34] << 16) + (buf[35] << 24);
+						headerValue = (uint)(bi_size + 4 * biClrUsed + 14);
 
-						stream.WriteByte((byte)(iite & 255));
-						stream.WriteByte((byte)((iite >> 8) & 255));
-						stream.WriteByte((byte)((iite >> 16) & 255));
-						stream.WriteByte((byte)((iite >> 24) & 255));
+						stream.WriteByte((byte)(headerValue & 255));
+						stream.WriteByte((byte)((headerValue >> 8) & 255));
+						stream.WriteByte((byte)((headerValue >> 16) & 255));
+						stream.WriteByte((byte)((headerValue >> 24) & 255));
 					}
 					stream.Write(buf, 0, buf.Length);
 					stream.Position = 0;
@@ -459,7 +459,7 @@ namespace C1.WPF.Excel
 					_shape.AnchorType = (AnchorType)(ushort)(flags & 7);
 					short col = br.ReadInt16();			// Column of the upper-left corner of the sheet area used by the object.
 					short x1 = br.ReadInt16();			// X offset within the upper-left cell of the object.
-					short row_ = br.ReadInt16();           // Row of the upper-left corner of the sheet area used by the object.
+					short row = br.ReadInt16();           // Row of the upper-left corner of the sheet area used by the object.
 					short y1 = br.ReadInt16();		 // Y offset within the upper-left cell of the object.
 					short col2 = br.ReadInt16();			// Column of the lower-right corner of the sheet area used by the object.
 					short x2 = br.ReadInt16();			// X offset within the lower-right cell of the object.
@@ -468,12 +468,12 @@ namespace C1.WPF.Excel
 					if (_shape != null)
 					{
 						_shape._col = col;
-						_shape._row = row_;
+						_shape._row = row;
 						var x = sheet.GetFromDeltaX(col, x1);
-						var y = sheet.GetFromDeltaY(row_, y1);
+						var y = sheet.GetFromDeltaY(row, y1);
 						_shape.StartPoint = new Point(x, y);
 						x = sheet.GetColumnWidth(col2) - sheet.GetColumnWidth(col);
-						y = sheet.GetRowHeight(row2) - sheet.GetRowHeight(row_);
+						y = sheet.GetRowHeight(row2) - sheet.GetRowHeight(row);
 						x += sheet.GetFromDeltaX(col2, x2);
 						y += sheet.GetFromDeltaY(row2, y2);
 						_shape.EndPoint = new Point(x, y);
@@ -503,10 +503,10 @@ namespace C1.WPF.Excel
 				else if (recType == 0xF00BU || recType == 0xF122U)
 				{
 					int complexOffset = 0;
-					int complexessize = 0;
-					int complex_Size = 0;
+					int complexDataSize = 0;
+					int hyperlinkSize = 0;
 					Hashtable ht = new Hashtable();
-					while (recLength >= 6 + complexessize && shapesSize >= 6 + complexessize)
+					while (recLength >= 6 + complexDataSize && shapesSize >= 6 + complexDataSize)
 					{
 						ushort propfopid = br.ReadUInt16();
 						recLength -= 6;
@@ -519,9 +519,9 @@ namespace C1.WPF.Excel
 							if ((propfopid & 0x0fff) == 0x105 || (propfopid & 0x0fff) == 0x380 || (propfopid & 0x0fff) == 0x381)
 								complexOffset += complexSize;
 							else if ((propfopid & 0x0fff) == 0x382)
-								complex_Size = complexSize;
+								hyperlinkSize = complexSize;
 
-							complexessize += complexSize;
+							complexDataSize += complexSize;
 						}
 					}
 
@@ -529,39 +529,39 @@ namespace C1.WPF.Excel
 					{
 						if (extended)
 						{
-							List<WriteableBitmap> lstimages = Book._images;
+							List<WriteableBitmap> images = Book._images;
 							Book._images = Book._hfImages;
-							((XLShape)_shape).ParseProperties(ht);
-							Book._images = lstimages;
+							_shape.ParseProperties(ht);
+							Book._images = images;
 						}
 						else
-							((XLShape)_shape).ParseProperties(ht);
+							_shape.ParseProperties(ht);
 						retVal = true;
 					}
 
-					while (complexessize > 0 && shapesSize > 0)
+					while (complexDataSize > 0 && shapesSize > 0)
 					{
-						int itemsize = (complexessize > shapesSize) ? shapesSize : complexessize;
+						int itemsize = (complexDataSize > shapesSize) ? shapesSize : complexDataSize;
 						long position = br.Position + itemsize;
 						if (itemsize % 2 == 0)
 						{
 							if (complexOffset > 0)
 							{
 								string prop = br.ReadText(true, complexOffset / 2);
-								string[] sstr = prop.Split('\0');
+								string[] names = prop.Split('\0');
 								if (_shape is XLPictureShape)
 								{
-									((XLPictureShape)_shape).FileName = sstr[0];
-									_shape.Name = (sstr.Length >= 2) ? sstr[1] : string.Empty;
-									_shape.Description = (sstr.Length >= 3) ? sstr[2] : string.Empty;
+									((XLPictureShape)_shape).FileName = names[0];
+									_shape.Name = (names.Length >= 2) ? names[1] : string.Empty;
+									_shape.Description = (names.Length >= 3) ? names[2] : string.Empty;
 								}
 								else if (_shape != null)
 								{
-									_shape.Description = (sstr.Length >= 2) ? sstr[1] : string.Empty;
-									_shape.Name = (sstr.Length >= 1) ? sstr[0] : string.Empty;
+									_shape.Description = (names.Length >= 2) ? names[1] : string.Empty;
+									_shape.Name = (names.Length >= 1) ? names[0] : string.Empty;
 								}
 							}
-							if (_shape != null && complex_Size > 0)
+							if (_shape != null && hyperlinkSize > 0)
 								_shape.Hyperlink = XLHyperlink.GetLoadedLink(br);
 						}
 						if (_shape is XLOpaqueShape)
@@ -570,7 +570,7 @@ namespace C1.WPF.Excel
 								((XLOpaqueShape)_shape).UDefPropData = br.ReadBytes(itemsize);
 						}
 						br.Position = position; 
-						complexessize -= itemsize;
+						complexDataSize -= itemsize;
 						recLength -= itemsize;
 						shapesSize -= itemsize;
 					}
@@ -597,7 +597,7 @@ namespace C1.WPF.Excel
 						case ShapeType.HostControl:
 							return false;
 						default:
-							int cont = 0;
+							int recordCount = 0;
 							_shape = new XLOpaqueShape(this.Sheet);
 							((XLOpaqueShape)_shape).SetShapeType(shape);
 							if (_shape.IsClientTextbox)
@@ -614,10 +614,10 @@ namespace C1.WPF.Excel
 									OpaqueRecord record = _opaqueTable[i];
 									if (record.Code != BiffCode.CONTINUE)
 									{
-										cont++;
-										if (cont > 5)
+										recordCount++;
+										if (recordCount > 5)
 											break;
-										if (cont == 3 && record.Code == BiffCode.TXO)
+										if (recordCount == 3 && record.Code == BiffCode.TXO)
 										{
 											_shape = new XLCommentShape(this.Sheet, null);
 											using (MemoryStream mstream = new MemoryStream(_opaqueTable.GetBuffer(i)))
@@ -632,7 +632,7 @@ namespace C1.WPF.Excel
 												this._shape.LinkRecord = _opaqueTable[i + 1];
 											break;
 										}
-										if (cont != 1 && _opaqueTable[i].Code == BiffCode.OBJ || cont != 2 && _opaqueTable[i].Code == BiffCode.MSODRAWING)
+										if (recordCount != 1 && _opaqueTable[i].Code == BiffCode.OBJ || recordCount != 2 && _opaqueTable[i].Code == BiffCode.MSODRAWING)
 										{
 											break;
 										}
