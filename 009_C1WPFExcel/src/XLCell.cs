@@ -199,9 +199,9 @@ namespace C1.WPF.Excel
 					goto case BiffCode.BLANK;
 
 				case BiffCode.FORMULA:	//0x406
-					byte num1 = br.ReadByte();
+					byte resultType = br.ReadByte();
 					br.ReadByte();
-					byte num2 = br.ReadByte();
+					byte resultValue = br.ReadByte();
 					br.ReadBytes(3);
 					ushort chn = br.ReadUInt16();
 					if (chn != 0xffff)		// double
@@ -211,16 +211,16 @@ namespace C1.WPF.Excel
 					}
 					else
 					{
-						switch (num1)
+						switch (resultType)
 						{
 							case 0: // string
 								value = string.Empty;
 								break;
 							case 1: // bool
-								value = num2 != 0;
+								value = resultValue != 0;
 								break;
 							case 2: // error code
-								value = GetErrorValue(num2);
+								value = GetErrorValue(resultValue);
 								break;
 							case 3: // empty
 								value = null;
@@ -239,7 +239,7 @@ namespace C1.WPF.Excel
 					{
 						sheet._tableFormulas.Add(formula);
 					}
-					if (chn == 0xffff && num1 == 0) // stringValue
+					if (chn == 0xffff && resultType == 0) // stringValue
 					{
 						br.Read();
 						if (br.Code == BiffCode.STRINGRESULT)
@@ -248,10 +248,10 @@ namespace C1.WPF.Excel
 					goto case BiffCode.BLANK;
 
 				case BiffCode.BOOLERR:	//0x205
-					byte v0 = br.ReadByte();
-					byte v1 = br.ReadByte();
-					if (v1 == 0) value = v0 != 0;
-					else value = GetErrorValue(v0);
+					byte boolOrError = br.ReadByte();
+					byte errorFlag = br.ReadByte();
+					if (errorFlag == 0) value = boolOrError != 0;
+					else value = GetErrorValue(boolOrError);
 					goto case BiffCode.BLANK;
 				case (BiffCode)0x202: // unknown_202?
 					return;

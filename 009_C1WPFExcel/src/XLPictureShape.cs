@@ -414,16 +414,16 @@ namespace C1.WPF.Excel
 			}
 			if (this._view != XLPictureViewType.Auto)
 			{
-				var num = 0x60000;
+				var viewFlags = 0x60000;
 				if (this._view == XLPictureViewType.GrayScale)
 				{
-					num |= 4;
+					viewFlags |= 4;
 				}
 				else if (this._view == XLPictureViewType.BlackAndWhite)
 				{
-					num |= 6;
+					viewFlags |= 6;
 				}
-				properties.Add((ushort)0x013f, num);
+				properties.Add((ushort)0x013f, viewFlags);
 			}
 			base.CreateProperties(properties);
 		}
@@ -432,9 +432,9 @@ namespace C1.WPF.Excel
 		{
 			var horizontalResolution = 96f;
 			var verticalResolution = 96f;
-			var num = (int)Math.Round((img.PixelWidth * 0x5a0) / ((double)horizontalResolution));
-			var num2 = (int)Math.Round((img.PixelHeight * 0x5a0) / ((double)verticalResolution));
-			return new Size(num, num2);
+			var width = (int)Math.Round((img.PixelWidth * 0x5a0) / ((double)horizontalResolution));
+			var height = (int)Math.Round((img.PixelHeight * 0x5a0) / ((double)verticalResolution));
+			return new Size(width, height);
 		}
 
 		internal static float GetContrast(int value)
@@ -443,42 +443,42 @@ namespace C1.WPF.Excel
 			{
 				return 1f;
 			}
-			var num = ((float)value) / 65536;
-			if (num == 1)
+			var contrast = ((float)value) / 65536;
+			if (contrast == 1)
 			{
-				num = 0.5f;
+				contrast = 0.5f;
 			}
-			else if (num > 1)
+			else if (contrast > 1)
 			{
-				num = 1 - (1 / (num * 2));
+				contrast = 1 - (1 / (contrast * 2));
 			}
-			else if (num < 1)
+			else if (contrast < 1)
 			{
-				num = num / 2;
+				contrast = contrast / 2;
 			}
-			return num;
+			return contrast;
 		}
 
 		internal static int GetContrast(float value)
 		{
-			var num = (double)Math.Max(0f, Math.Min(value, 1f));
-			if (num == 1)
+			var contrast = (double)Math.Max(0f, Math.Min(value, 1f));
+			if (contrast == 1)
 			{
 				return 0x7fffffff;
 			}
-			if (num == 0.5)
+			if (contrast == 0.5)
 			{
-				num = 1;
+				contrast = 1;
 			}
-			else if (num > 0.5)
+			else if (contrast > 0.5)
 			{
-				num = 1 / (2 - (num * 2));
+				contrast = 1 / (2 - (contrast * 2));
 			}
-			else if (num < 0.5)
+			else if (contrast < 0.5)
 			{
-				num *= 2;
+				contrast *= 2;
 			}
-			return (int)Math.Round((double)(num * 65536));
+			return (int)Math.Round(contrast * 65536);
 		}
 	}
 

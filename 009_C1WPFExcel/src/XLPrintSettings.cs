@@ -456,17 +456,17 @@ namespace C1.WPF.Excel
 				Correction();
 				return;
 			}
-			XLPictureShape picureValue = value as XLPictureShape;
-			if (picureValue != null)
+			XLPictureShape pictureValue = value as XLPictureShape;
+			if (pictureValue != null)
 			{
-				pictureField = picureValue;
+				pictureField = pictureValue;
 				Correction();
 				return;
 			}
-			WriteableBitmap wbpValue = value as WriteableBitmap;
-			if (wbpValue != null)
+			WriteableBitmap bitmapValue = value as WriteableBitmap;
+			if (bitmapValue != null)
 			{
-				pictureField = new XLPictureShape(wbpValue);
+				pictureField = new XLPictureShape(bitmapValue);
 				Correction();
 				return;
 			}
@@ -712,9 +712,9 @@ namespace C1.WPF.Excel
 			Footer = Combine(left, center, right);
 		}
 
-		private static void Correction(XLPictureShape picrure, List<string> list)
+		private static void Correction(XLPictureShape picture, List<string> list)
 		{
-			if (picrure != null && picrure.Image != null)
+			if (picture != null && picture.Image != null)
 			{
 				if (!list.Contains("&G"))
 					list.Add("&G");
