@@ -149,8 +149,8 @@ namespace C1.WPF.Excel
 				if (sheet.HasDrawingEx)
 				{
 					// MSODRAWING for header/footer
-					int msodrawpos = 0;
-					SortedList msodrawpostmp = new SortedList();
+					int drawingLength = 0;
+					SortedList recordPositions = new SortedList();
 					ArrayList pictures = new ArrayList();
 					XLPrintSettings ps = sheet.PrintSettings;
 
@@ -185,17 +185,17 @@ namespace C1.WPF.Excel
 							_shape._id = shapeID + i;
 							XLSheetEscher(w, positions, i == 0, true);
 						}
-						msodrawpostmp.Add(_opaqueTable.GetNextIndex(null), positions);
-						msodrawpos += (int)s.Length;
+						recordPositions.Add(_opaqueTable.GetNextIndex(null), positions);
+						drawingLength += (int)s.Length;
 						_opaqueTable.Add(BiffCode.HFPICTURE, s.ToArray(), null);
 					}
-					SetPositions(msodrawpostmp, msodrawpos);
+					SetPositions(recordPositions, drawingLength);
 				}
 				if (shapes.Count > 0)
 				{
 					// MSODRAWING objects
-					int msodrawpos = 0;
-					SortedList msodrawpostmp = new SortedList();
+					int drawingLength = 0;
+					SortedList recordPositions = new SortedList();
 					List<XLComment> comments = new List<XLComment>();
 					for (int i = 0; i < shapes.Count; i++)
 					{
@@ -211,8 +211,8 @@ namespace C1.WPF.Excel
 						{
 							ArrayList positions = new ArrayList();
 							XLSheetEscher(w, positions, i == 0, false);
-							msodrawpostmp.Add(_opaqueTable.GetNextIndex(_shape.LinkRecord), positions);
-							msodrawpos += (int)s.Length;
+							recordPositions.Add(_opaqueTable.GetNextIndex(_shape.LinkRecord), positions);
+							drawingLength += (int)s.Length;
 							_opaqueTable.Add(BiffCode.MSODRAWING, s.ToArray(), _shape.LinkRecord);
 						}
 						// create OBJ
@@ -231,7 +231,7 @@ namespace C1.WPF.Excel
 								w.Write((ushort)0);
 								w.Write((ushort)0xF00D); // client textbox
 								w.Write(0);
-								msodrawpos += (int)s.Length;
+								drawingLength += (int)s.Length;
 								_opaqueTable.Add(BiffCode.MSODRAWING, s.ToArray(), _shape.LinkRecord);
 							}
 							if (i < sheet.Comments.Count)
@@ -262,7 +262,7 @@ namespace C1.WPF.Excel
 							_opaqueTable.Add(BiffCode.NOTE, xbuf, null);
 						}
 					}
-					SetPositions(msodrawpostmp, msodrawpos);
+					SetPositions(recordPositions, drawingLength);
 				}
 				return;
 			}
@@ -335,12 +335,12 @@ namespace C1.WPF.Excel
 			}
 		}
 
-		private void SetPositions(SortedList dic, int length)
+		private void SetPositions(SortedList recordPositions, int length)
 		{
-			foreach (int key in dic.Keys)
+			foreach (int key in recordPositions.Keys)
 			{
-				ArrayList positions = (ArrayList)dic[key];
-				OpaqueRecord rec = (OpaqueRecord)_opaqueTable[key];
+				ArrayList positions = (ArrayList)recordPositions[key];
+				OpaqueRecord rec = _opaqueTable[key];
 				// update data raw
 				using (MemoryStream s = new MemoryStream(rec.Buffer))
 				using (BinaryReader r = new BinaryReader(s))
@@ -435,8 +435,8 @@ namespace C1.WPF.Excel
 			int cluster = 0;
 			ArrayList positions = new ArrayList();
 			Hashtable countByType = new Hashtable();
-			Hashtable glist = new Hashtable();
-			List<WriteableBitmap> shimages = new List<WriteableBitmap>();
+			Hashtable imageRefCounts = new Hashtable();
+			List<WriteableBitmap> blipImages = new List<WriteableBitmap>();
             foreach (XLSheet sheet in Book.Sheets)
 			{
 				countByType[cluster] = 0;
@@ -451,14 +451,14 @@ namespace C1.WPF.Excel
 							XLPictureShape pic = (XLPictureShape)shape;
 							if (pic.Image != null)
 							{
-								if (glist.ContainsKey(pic.Image))
+								if (imageRefCounts.ContainsKey(pic.Image))
 								{
-									glist[pic.Image] = 1 + (int)glist[pic.Image];
+									imageRefCounts[pic.Image] = 1 + (int)imageRefCounts[pic.Image];
 								}
 								else
 								{
-									shimages.Add(pic.Image);
-									glist.Add(pic.Image, 1);
+									blipImages.Add(pic.Image);
+									imageRefCounts.Add(pic.Image, 1);
 								}
 							}
 						}
@@ -528,14 +528,14 @@ namespace C1.WPF.Excel
 
 						foreach (WriteableBitmap img in pictures)
 						{
-							if (glist.ContainsKey(img))
+							if (imageRefCounts.ContainsKey(img))
 							{
-								glist[img] = 1 + (int)glist[img];
+								imageRefCounts[img] = 1 + (int)imageRefCounts[img];
 							}
 							else
 							{
-								shimages.Add(img);
-								glist.Add(img, 1);
+								blipImages.Add(img);
+								imageRefCounts.Add(img, 1);
 							}
 							countByType[cluster] = 1 + (int)countByType[cluster];
 						}
@@ -571,15 +571,15 @@ namespace C1.WPF.Excel
 				bw.Write(ms.ToArray());
 			}
 
-			if (shimages.Count > 0)
+			if (blipImages.Count > 0)
 			{
 				// BLIP's
-				bw.Write((ushort)((shimages.Count << 4) | 0xF)); // blip store container
+				bw.Write((ushort)((blipImages.Count << 4) | 0xF)); // blip store container
 				bw.Write((ushort)0xF001);
 				positions.Add((int)bw.BaseStream.Position);
 				bw.Write(extended ? 26 : 0);
 
-				foreach (WriteableBitmap img in shimages)
+				foreach (WriteableBitmap img in blipImages)
 				{
                     int startload = (int)bw.BaseStream.Position;
                     ImageFormat imgf = OpenXmlWriter.GetBaseImageFormat(img);
@@ -611,7 +611,7 @@ namespace C1.WPF.Excel
                     positions.Add((int)bw.BaseStream.Position);
                     bw.Write(-deflateLength - startload + 12); // as an offset of start to the first FDG container
 
-                    bw.Write((int)glist[img]);
+                    bw.Write((int)imageRefCounts[img]);
                     bw.Write(0); // RefCount
                     bw.Write((byte)0);
                     bw.Write((byte)0);
@@ -626,7 +626,7 @@ namespace C1.WPF.Excel
                             eopt |= 0x02;
                             break;
                     }
-                    if ((int)glist[img] > 1)
+                    if ((int)imageRefCounts[img] > 1)
                         eopt |= 0x04;
                     bw.Write(eopt);
                     bw.Write((byte)0x00);
@@ -698,9 +698,9 @@ namespace C1.WPF.Excel
 			bw.Write((UInt32)0x100000F7);
 
 			if (extended)
-				this.Book._hfImages = shimages;
+				this.Book._hfImages = blipImages;
 			else
-				this.Book._images = shimages;
+				this.Book._images = blipImages;
 
 			int bufSize = (int)bw.BaseStream.Length;
 			// fix all positions
@@ -710,7 +710,7 @@ namespace C1.WPF.Excel
 				r.BaseStream.Position = offset;
 				int temp = r.ReadInt32();
 				bw.BaseStream.Position = offset;
-				bw.Write((temp < 0) ? (-temp - offset + 65) : (int)(bufSize - offset - 54 + temp));
+				bw.Write((temp < 0) ? (-temp - offset + 65) : (bufSize - offset - 54 + temp));
 			}
 		}
 
@@ -880,7 +880,7 @@ namespace C1.WPF.Excel
 							w.Write((ushort)(key | 0xC000));
 							break;
 						default:
-							w.Write((ushort)key);
+							w.Write(key);
 							break;
 					}
 					w.Write((int)opt[key]);

@@ -170,42 +170,42 @@ namespace C1.WPF.Excel
 		internal void Add(BiffCode code, byte[] buffer, OpaqueRecord linkRecord)
 		{
 			int nextIndex = GetNextIndex(linkRecord);
-			OpaqueRecord ointernal;
+			OpaqueRecord record;
 			if (buffer.Length <= 8224)
 			{
-				ointernal = new OpaqueRecord(code, buffer);
-				Insert(nextIndex, ointernal);
+				record = new OpaqueRecord(code, buffer);
+				Insert(nextIndex, record);
 				return;
 			}
 			int size = buffer.Length;
 			while (size > 0)
 			{
-				using (var ser = new MemoryStream())
+				using (var stream = new MemoryStream())
 				{
-					using (var fs = new BinaryWriter(ser))
+					using (var writer = new BinaryWriter(stream))
 					{
-						int siz = Math.Min(8224, size);
+						int chunkSize = Math.Min(8224, size);
 						if (size != buffer.Length)
 						{
 							if (code == BiffCode.MSODRAWINGEX)
 							{
-								fs.Write((ushort)0x0866);
-								fs.Write(0);
-								fs.Write(0);
-								fs.Write((ushort)0);
-								fs.Write((ushort)6);
-								siz = Math.Min(8224 - 14, size);
+								writer.Write((ushort)0x0866);
+								writer.Write(0);
+								writer.Write(0);
+								writer.Write((ushort)0);
+								writer.Write((ushort)6);
+								chunkSize = Math.Min(8224 - 14, size);
 							}
 						}
-						byte[] buf = new byte[siz];
+						byte[] buf = new byte[chunkSize];
 						System.Array.Copy(buffer, buffer.Length - size, buf, 0, buf.Length);
-						fs.Write(buf);
-						ointernal = new OpaqueRecord(code, ser.ToArray());
-						Insert(nextIndex, ointernal);
+						writer.Write(buf);
+						record = new OpaqueRecord(code, stream.ToArray());
+						Insert(nextIndex, record);
 						nextIndex++;
 						if ((buffer.Length - size) > 0 || code != BiffCode.MSODRAWINGGROUP)
 							code = code != BiffCode.MSODRAWINGEX ? BiffCode.CONTINUE : code;
-						size -= siz;
+						size -= chunkSize;
 					}
 				}
 			}
