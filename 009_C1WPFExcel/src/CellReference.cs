@@ -44,12 +44,12 @@ namespace C1.WPF.Excel
 			_col = col;
 		}
 
-		public CellReference(int row, int col, XLReferenceType rr, XLReferenceType cr)
+		public CellReference(int row, int col, XLReferenceType rowRef, XLReferenceType colRef)
 		{
 			_row = row;
 			_col = col;
-			_rowRef = rr;
-			_colRef = cr;
+			_rowRef = rowRef;
+			_colRef = colRef;
 		}
 
 		public int Row
@@ -217,8 +217,8 @@ namespace C1.WPF.Excel
 			int j = 1;
 			for (int i = size - 1; i > -1; i--)
 			{
-				int delt = Convert.ToInt32(colRef[i]);
-				id += (delt - 64) * j;
+				int letter = Convert.ToInt32(colRef[i]);
+				id += (letter - 64) * j;
 				j *= 26;
 			}
 			return id - 1;

@@ -154,22 +154,22 @@ namespace C1.WPF.Excel
 
       if (Sheet != null && Sheet.MergedCells == this)
       {
-        var picesToRemoved = new List<XLCellRange>();
+        var rangesToRemove = new List<XLCellRange>();
 
         for (int i = 0; i < Sheet.MergedCells.Count; i ++)
         {
-          XLCellRange cell = Sheet.MergedCells[i];
+          XLCellRange mergedRange = Sheet.MergedCells[i];
 
-          if (cell.Intersects(cr))
+          if (mergedRange.Intersects(cr))
           {
-            if (!cr.Contains(cell))
+            if (!cr.Contains(mergedRange))
               return null;
             else
-              picesToRemoved.Add(cell);
+              rangesToRemove.Add(mergedRange);
           }
         }
 
-        foreach (XLCellRange rng in picesToRemoved)
+        foreach (XLCellRange rng in rangesToRemove)
         {
           if (_list.IndexOf(rng) < index)
             index --;

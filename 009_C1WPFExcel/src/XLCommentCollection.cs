@@ -129,17 +129,17 @@ namespace C1.WPF.Excel
 
       if (Sheet != null && Sheet.Comments == this)
       {
-        var picesToRemoved = new List<XLComment>();
+        var commentsToRemove = new List<XLComment>();
 
         for (int i = 0; i < Sheet.Comments.Count; i++)
         {
           XLComment com = Sheet.Comments[i];
 
           if (com.RowIndex == comment.RowIndex && com.ColumnIndex == comment.ColumnIndex)
-            picesToRemoved.Add(com);
+            commentsToRemove.Add(com);
         }
 
-        foreach (XLComment com in picesToRemoved)
+        foreach (XLComment com in commentsToRemove)
         {
           if (_list.IndexOf(com) < index)
             index--;

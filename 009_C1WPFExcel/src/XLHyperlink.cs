@@ -98,8 +98,8 @@ namespace C1.WPF.Excel
 
 		internal static string GetLoadedLink(BiffReader br)
 		{
-			string _desc, _trgFrame;
-			return GetLoadedLink(br, out _desc, out _trgFrame);
+			string description, targetFrame;
+			return GetLoadedLink(br, out description, out targetFrame);
 		}
 
 		static string GetLoadedLink(BiffReader br, out string description, out string targetFrame)
@@ -138,9 +138,9 @@ namespace C1.WPF.Excel
 					int cntText = br.ReadInt32();
 					if (cntText > 0)
 					{
-						int len1 = br.ReadInt32();
+						int byteLength = br.ReadInt32();
 						br.ReadInt16();
-						string file = ReadText(br, len1 / 2, false);
+						string file = ReadText(br, byteLength / 2, false);
 						res = prefix + file;
 					}
 					else
@@ -231,24 +231,24 @@ namespace C1.WPF.Excel
 					bw.Write(XLHyperlink._guidLinkFile);
 					linkStart = linkStart.Replace('/', '\\');
 					int uplevels = 0;
-					string link1 = linkStart;
-					while (link1.StartsWith("..\\"))
+					string filePath = linkStart;
+					while (filePath.StartsWith("..\\"))
 					{
-						link1 = link1.Substring(3);
+						filePath = filePath.Substring(3);
 						uplevels++;
 					}
 					bw.Write((short)uplevels);
-					byte[] propname1 = System.Text.Encoding.Default.GetBytes(link1);
-					bw.Write(propname1.Length + 1);
-					bw.Write(propname1);
+					byte[] ansiPath = System.Text.Encoding.Default.GetBytes(filePath);
+					bw.Write(ansiPath.Length + 1);
+					bw.Write(ansiPath);
 					bw.Write((byte)0);
 					bw.Write(new byte[] { 0xff, 0xff, 0xad, 0xde });
 					for (int i = 0; i < 20; i++)
 						bw.Write((byte)0);
-					bw.Write(6 + 2 * link1.Length);
-					bw.Write(2 * link1.Length);
+					bw.Write(6 + 2 * filePath.Length);
+					bw.Write(2 * filePath.Length);
 					bw.Write((short)0x0003);
-					WriteText(bw, link1, false);
+					WriteText(bw, filePath, false);
 				}
 			}
 			if ((options & Options.TextMark) == Options.TextMark)
