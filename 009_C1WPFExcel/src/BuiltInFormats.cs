@@ -78,10 +78,10 @@ namespace C1.WPF.Excel
                 {
                     _jpCalendar = new JapaneseCalendar();
                 }
-                int num = _jpCalendar.GetEra(value);
-                fmt = XLStyle.ReplaceUnquoted(fmt, "ggg", _htEraGgg[num - 1]);
-                fmt = XLStyle.ReplaceUnquoted(fmt, "gg", _htEraGg[num - 1]);
-                fmt = XLStyle.ReplaceUnquoted(fmt, "g", _htEraG[num - 1]);
+                int era = _jpCalendar.GetEra(value);
+                fmt = XLStyle.ReplaceUnquoted(fmt, "ggg", _htEraGgg[era - 1]);
+                fmt = XLStyle.ReplaceUnquoted(fmt, "gg", _htEraGg[era - 1]);
+                fmt = XLStyle.ReplaceUnquoted(fmt, "g", _htEraG[era - 1]);
                 fmt = XLStyle.ReplaceUnquoted(fmt, "ee", _jpCalendar.GetYear(value).ToString("00"));
                 fmt = XLStyle.ReplaceUnquoted(fmt, "e", _jpCalendar.GetYear(value).ToString());
             }

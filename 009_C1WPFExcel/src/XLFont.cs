@@ -234,22 +234,22 @@ namespace C1.WPF.Excel
 				grbit |= 0x0004;
 			if (this.Strikeout)
 				grbit |= 0x0008;
-			short g = (short)grbit;
+			short flags = (short)grbit;
 			short paletteIndex = XLStyle.IndexFromColor(_clr);
 			short boldStyle = (short)(this.Bold ? 700 : 400);
 			short subsuper = (short)this.Script;
 			// FONT record underline: 0x01 single, 0x02 double, 0x21 single accounting, 0x22 double accounting
-			byte t = (byte)(_us == XLUnderlineStyle.Double ? 0x02 : _us == XLUnderlineStyle.SingleAccounting ? 0x21 : _us == XLUnderlineStyle.DoubleAccounting ? 0x22 : (int)_us);
+			byte underline = (byte)(_us == XLUnderlineStyle.Double ? 0x02 : _us == XLUnderlineStyle.SingleAccounting ? 0x21 : _us == XLUnderlineStyle.DoubleAccounting ? 0x22 : (int)_us);
 			byte nFamily = 0;
 			byte nCharSet = 0;
 
 			bw.Open(BiffCode.FONT);
 			bw.Write(dyHeight);
-			bw.Write(g);
+			bw.Write(flags);
 			bw.Write(paletteIndex);
 			bw.Write(boldStyle);
 			bw.Write(subsuper);
-			bw.Write(t);
+			bw.Write(underline);
 			bw.Write(nFamily);
 			bw.Write(nCharSet);
 			bw.Write((byte)0); // Reserved, must be zeros.

@@ -160,14 +160,14 @@ namespace C1.WPF.Excel.Tokens
 			token.ColumnLastRef = ColumnLastRef;
 			if (token.RowRef == XLReferenceType.Relative)
 			{
-				int f = Book.MaxRows;
+				int maxRows = Book.MaxRows;
 				if (Row == row)
 				{
 					token.Row = 0;
 				}
-				else if (row < f / 2)
+				else if (row < maxRows / 2)
 				{
-					token.Row = f + Row - row;
+					token.Row = maxRows + Row - row;
 				}
 				else
 				{
@@ -176,14 +176,14 @@ namespace C1.WPF.Excel.Tokens
 			}
 			if (token.ColumnRef == XLReferenceType.Relative)
 			{
-				int f = Book.MaxColumns;
+				int maxCols = Book.MaxColumns;
 				if (Column == col)
 				{
 					token.Column = 0;
 				}
-				else if (col < f / 2)
+				else if (col < maxCols / 2)
 				{
-					token.Column = f + Column - col;
+					token.Column = maxCols + Column - col;
 				}
 				else
 				{
@@ -192,14 +192,14 @@ namespace C1.WPF.Excel.Tokens
 			}
 			if (token.RowLastRef == XLReferenceType.Relative)
 			{
-				int f = Book.MaxRows;
+				int maxRows = Book.MaxRows;
 				if (RowLast == row)
 				{
 					token.RowLast = 0;
 				}
-				else if (row < f / 2)
+				else if (row < maxRows / 2)
 				{
-					token.RowLast = f + RowLast - row;
+					token.RowLast = maxRows + RowLast - row;
 				}
 				else
 				{
@@ -208,14 +208,14 @@ namespace C1.WPF.Excel.Tokens
 			}
 			if (token.ColumnLastRef == XLReferenceType.Relative)
 			{
-				int f = Book.MaxColumns;
+				int maxCols = Book.MaxColumns;
 				if (ColumnLast == col)
 				{
 					token.ColumnLast = 0;
 				}
-				else if (col < f / 2)
+				else if (col < maxCols / 2)
 				{
-					token.ColumnLast = f + ColumnLast - col;
+					token.ColumnLast = maxCols + ColumnLast - col;
 				}
 				else
 				{

@@ -37,8 +37,8 @@ namespace C1.WPF.Excel.Tokens
             {
                 string s = Value;
                 s = s.Substring(0, Math.Min(s.Length, 255));
-                bool u = IsUnicode(s);
-                return s.Length * ((u ? 2 : 1)) + 3;
+                bool unicode = IsUnicode(s);
+                return s.Length * ((unicode ? 2 : 1)) + 3;
             }
         }
         
@@ -53,12 +53,12 @@ namespace C1.WPF.Excel.Tokens
         public override void Read(BinaryReader br)
         {
             base.Read(br);
-            int nc = br.ReadByte();
-            bool u = ((br.ReadByte() & 0x01) != 0);
-            byte[] x = new byte[u ? nc * 2 : nc];
-            br.Read(x, 0, x.Length);
-            Encoding enc = u ? Encoding.Unicode : Encoding.GetEncoding(28591);
-            using (MemoryStream ms = new MemoryStream(x))
+            int charCount = br.ReadByte();
+            bool unicode = ((br.ReadByte() & 0x01) != 0);
+            byte[] buf = new byte[unicode ? charCount * 2 : charCount];
+            br.Read(buf, 0, buf.Length);
+            Encoding enc = unicode ? Encoding.Unicode : Encoding.GetEncoding(28591);
+            using (MemoryStream ms = new MemoryStream(buf))
             {
                 using (StreamReader sr = new StreamReader(ms, enc))
                 {
@@ -71,22 +71,22 @@ namespace C1.WPF.Excel.Tokens
         {
             base.Write(bw);
             string s = Value;
-            int nc = s.Length;
-            s = s.Substring(0, Math.Min(nc, 0xff));
-            nc = s.Length;
-            bool u = IsUnicode(s);
-            bw.Write((byte)nc);
-            bw.Write((byte)(u ? 0x01 : 0x0));
-            byte[] x = new byte[u ? 2 + nc * 2 : nc];
-            Encoding enc = u ? Encoding.Unicode : new UTF8Encoding(false);
-            using (MemoryStream ms = new MemoryStream(x))
+            int charCount = s.Length;
+            s = s.Substring(0, Math.Min(charCount, 0xff));
+            charCount = s.Length;
+            bool unicode = IsUnicode(s);
+            bw.Write((byte)charCount);
+            bw.Write((byte)(unicode ? 0x01 : 0x0));
+            byte[] buf = new byte[unicode ? 2 + charCount * 2 : charCount];
+            Encoding enc = unicode ? Encoding.Unicode : new UTF8Encoding(false);
+            using (MemoryStream ms = new MemoryStream(buf))
             {
-                using (StreamWriter sr = new StreamWriter(ms, enc))
+                using (StreamWriter writer = new StreamWriter(ms, enc))
                 {
-                    sr.Write(s);
+                    writer.Write(s);
                 }
             }
-            bw.Write(x, u ? 2 : 0, u ? nc * 2 : nc);
+            bw.Write(buf, unicode ? 2 : 0, unicode ? charCount * 2 : charCount);
         }
 
         public override string ToString()
