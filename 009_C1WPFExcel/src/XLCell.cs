@@ -605,7 +605,7 @@ namespace C1.WPF.Excel
 					flags |= FormulaFlags.RecalcAlways;
 				}
 				ushort dblflags = (ushort)((int)flags & 0xFF);
-				bw.Write((ushort)dblflags);  // flags (continue + recalc)
+				bw.Write(dblflags);  // flags (continue + recalc)
 				bw.Write((int)0);
 
 				bw.Write(formulaBuff);
@@ -621,13 +621,13 @@ namespace C1.WPF.Excel
 				else if (cell._formula.IsMainTable) // only main formula body need to write table record
 				{
 					bw.Open(BiffCode.TABLE);
-					var refs = (CellReference[])cell._formula.SharedArea.CellReferences;
+					var refs = cell._formula.SharedArea.CellReferences;
 					bw.Write((ushort)refs[0].Row);
 					bw.Write(refs.Length > 1 ? (ushort)refs[1].Row : (ushort)refs[0].Row);
 					bw.Write((byte)refs[0].Column);
 					bw.Write(refs.Length > 1 ? (byte)refs[1].Column : (byte)refs[0].Column);
 
-					dblflags |= (ushort)((uint)(UInt32)cell._formula.Options >> 16);
+					dblflags |= (ushort)((uint)cell._formula.Options >> 16);
 					bw.Write(dblflags); // roW, col relatives
 					
 					bw.Write((ushort)cell._formula.InputRow);
