@@ -57,8 +57,7 @@ namespace C1.WPF.Excel
 
         public int IndexOf(string value)
         {
-            int n = _ht[value];
-            return n;
+            return _ht[value];
         }
 
         internal void Load(BiffReader br)

@@ -259,8 +259,7 @@ namespace C1.WPF.Excel
 
 		internal XLFont Clone()
 		{
-			XLFont result = (XLFont)this.MemberwiseClone();
-			return result;
+			return (XLFont)this.MemberwiseClone();
 		}
 
 		internal XLFont Clone(Color clr)

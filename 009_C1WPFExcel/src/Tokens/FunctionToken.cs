@@ -61,9 +61,7 @@ namespace C1.WPF.Excel.Tokens
 			{
 				if (Index != FuncItemType.UNKNOWN)
 				{
-					FuncItem fi = GetItem(Index);
-
-					return fi;
+					return GetItem(Index);
 				}
 				return FuncItem.Empty;
 			}
