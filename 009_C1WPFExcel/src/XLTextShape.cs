@@ -231,8 +231,8 @@ namespace C1.WPF.Excel
 				if (cbRuns % FORMAT_RUN_ENCODED_SIZE != 0)
 					throw new FormatException("Bad format run data length " + cbRuns + ")");
 
-				int c = cbRuns / FORMAT_RUN_ENCODED_SIZE;
-				for (int i = 0; i < c; i++)
+				int runCount = cbRuns / FORMAT_RUN_ENCODED_SIZE;
+				for (int i = 0; i < runCount; i++)
 				{
 					int idx = br.ReadUInt16();
 					int font = br.ReadUInt16();
@@ -260,16 +260,15 @@ namespace C1.WPF.Excel
 
 		private static void WriteFormatData(BiffWriter bw, XLRichText rt)
 		{
-			int cbRuns = rt.Text.Length; // the terminating run starts at the text's end
+			int lastRunStart = rt.Text.Length; // the terminating run starts at the text's end
 			foreach (var ich in rt.Runs.Keys)
 			{
 				bw.Write((short)ich);
-				var ifnt = rt.Runs[ich];
 				bw.Write((short)rt.Runs[ich]);
 				bw.Write(0); // reserved
 				// ignore rest
 			}
-			bw.Write((short)cbRuns);
+			bw.Write((short)lastRunStart);
 			bw.Write((short)0);
 			bw.Write(0);
 		}
