@@ -131,10 +131,10 @@ namespace QuabeNix.Foundation.Windows
         {
             grid.CommandBindings.RemoveWhere(item => item.Command == ApplicationCommands.SelectAll);
 
-            var ret = new CommandBinding(ApplicationCommands.SelectAll);
-            ret.CanExecute += (sender2, e2) =>
+            var binding = new CommandBinding(ApplicationCommands.SelectAll);
+            binding.CanExecute += (sender, e) =>
             {
-                e2.CanExecute = false;
+                e.CanExecute = false;
                 if (!grid.IsLoaded)
                 {
                     return;
@@ -142,16 +142,16 @@ namespace QuabeNix.Foundation.Windows
                 
                 try
                 {
-                    e2.CanExecute = grid.Rows.Count > 0;
+                    e.CanExecute = grid.Rows.Count > 0;
                 }
                 catch (System.Exception ex)
                 {
                     Log.Current.Warning(ex);
-                    e2.CanExecute = false;
+                    e.CanExecute = false;
                 }
             };
-            ret.Executed += (sender2, e2) => grid.Selection.Add(grid.Rows.First(), grid.Rows.Last());
-            grid.CommandBindings.Add(ret);
+            binding.Executed += (sender, e) => grid.Selection.Add(grid.Rows.First(), grid.Rows.Last());
+            grid.CommandBindings.Add(binding);
         }
 
         private static void ApplySorting(C1DataGrid grid, string sorting)

@@ -21,9 +21,9 @@ namespace QuabeNix.Foundation.Windows
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            string nestedPath = Path.Combine(AppInfo.Executing.AssemblyDirectory, "RemoteAdminRepair.exe");
+            string exePath = Path.Combine(AppInfo.Executing.AssemblyDirectory, "RemoteAdminRepair.exe");
             
-            if (!File.Exists(nestedPath))
+            if (!File.Exists(exePath))
             {
                 Prompt.Warning("RemoteAdminRepair.exe not found in " + AppInfo.Executing.AssemblyDirectory);
                 return;
@@ -32,7 +32,7 @@ namespace QuabeNix.Foundation.Windows
             try
             {
                 var arguments = string.IsNullOrEmpty(ComputerName) ? ComputerName : "\"" + ComputerName.Replace("\"", string.Empty) + "\"";
-                System.Diagnostics.Process.Start(nestedPath, arguments);
+                System.Diagnostics.Process.Start(exePath, arguments);
             }
             catch (Exception ex)
             {

@@ -365,8 +365,8 @@ namespace QuabeNix.Foundation.Windows
 
             foreach (var item in tree.Items.Cast<ITreeViewNode>())
             {
-                var item1 = tree.TreeItemOf(item);
-                if (item1 != null && item1.IsExpanded)
+                var container = tree.TreeItemOf(item);
+                if (container != null && container.IsExpanded)
                 {
                     result.Add(item);
                     result.AddRange(tree.GetExpandedDescendents(item));
@@ -399,12 +399,12 @@ namespace QuabeNix.Foundation.Windows
             var selected = item.IsSelected;
             var expanded = item.IsExpanded;
 
-            var parts = tree.ParentTreeItemOf(node);
-            if (parts != null && parts.ItemsSource is ICollectionView)
+            var parentItem = tree.ParentTreeItemOf(node);
+            if (parentItem != null && parentItem.ItemsSource is ICollectionView)
             {
                 var descendents = tree.GetExpandedDescendents(node.Parent).ToArray();
 
-                var view = (ICollectionView)parts.ItemsSource;
+                var view = (ICollectionView)parentItem.ItemsSource;
                 view.Refresh();
 
                 // Need to expand the item first

@@ -52,8 +52,8 @@ public partial class UpdateDownloadWindow
 
     private void InstallButton_Click(object sender, RoutedEventArgs e)
     {
-        var title = "In order to install the new version all {0} windows must be closed.\r\n\r\nIs it okay to close them now?".FormatWith(AppInfo.Entry.ProductName);
-        if (Prompt.Ask(title, false))
+        var question = "In order to install the new version all {0} windows must be closed.\r\n\r\nIs it okay to close them now?".FormatWith(AppInfo.Entry.ProductName);
+        if (Prompt.Ask(question, false))
         {
             foreach (var window in UIApp.App.Windows.Cast<Window>().Where(item => item != this))
                 window.Close();
