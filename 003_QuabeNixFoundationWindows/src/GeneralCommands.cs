@@ -57,9 +57,7 @@ namespace QuabeNix.Foundation.Windows
 
         public static void BindShowHideVersionType(Window window)
         {
-            var bShowHideVersionType = new CommandBinding(ShowHideVersionType, (sender, e) => { UIApp.ShowVersionTypeInformation = !UIApp.ShowVersionTypeInformation; });
-
-            window.CommandBindings.Add(bShowHideVersionType);
+            window.CommandBindings.Add(new CommandBinding(ShowHideVersionType, (sender, e) => { UIApp.ShowVersionTypeInformation = !UIApp.ShowVersionTypeInformation; }));
         }
 
         public static RoutedUICommand NewCommand(Type ownerType, string name, InputGesture keyGesture = null)

@@ -145,7 +145,7 @@ namespace QuabeNix.Foundation.Windows
 					case NotifyCollectionChangedAction.Move:
 						if (target is ObservableCollection<TTarget>)
 						{
-							((ObservableCollection<TTarget>)(object)target).Move(e.OldStartingIndex, e.NewStartingIndex);
+							((ObservableCollection<TTarget>)target).Move(e.OldStartingIndex, e.NewStartingIndex);
 						}
 						else
 						{
