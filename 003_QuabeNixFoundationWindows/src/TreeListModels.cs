@@ -206,8 +206,8 @@ namespace QuabeNix.Foundation.Windows
             if (!Tree.IsIconVisible) return;
             if (Tree.ItemIcon != null)
             {
-                var b = new Binding("ItemIcon") { Source = Tree, Mode = BindingMode.OneWay };
-                BindingOperations.SetBinding(this, ItemIconProperty, b);
+                var binding = new Binding("ItemIcon") { Source = Tree, Mode = BindingMode.OneWay };
+                BindingOperations.SetBinding(this, ItemIconProperty, binding);
             }
             else
             {
@@ -219,8 +219,8 @@ namespace QuabeNix.Foundation.Windows
         {
             if (Item.TestBindingPath(path))
             {
-                var b = new Binding(path) { Source = Item, Mode = BindingMode.OneWay };
-                BindingOperations.SetBinding(this, property, b);
+                var binding = new Binding(path) { Source = Item, Mode = BindingMode.OneWay };
+                BindingOperations.SetBinding(this, property, binding);
             }
         }
 
@@ -244,11 +244,11 @@ namespace QuabeNix.Foundation.Windows
                 if (e.NewValue != null && e.OldValue != null && e.NewValue.Equals(e.OldValue)) return;
                 if (Tree.RootNodes != null)
                 {
-                    var on = Tree.GetNode(e.OldValue);
-                    if (on != null) on.ResetChildren(Tree.AllNodes);
+                    var oldParent = Tree.GetNode(e.OldValue);
+                    if (oldParent != null) oldParent.ResetChildren(Tree.AllNodes);
                     else Tree.RootNodes.Remove(this);
-                    var nn = Tree.GetNode(e.NewValue);
-                    if (nn != null) nn.ResetChildren(Tree.AllNodes);
+                    var newParent = Tree.GetNode(e.NewValue);
+                    if (newParent != null) newParent.ResetChildren(Tree.AllNodes);
                     else Tree.RootNodes.Add(this);
                 }
             }
