@@ -457,7 +457,7 @@ namespace QuabeNix.Foundation.Windows
 		/// </summary>
 		/// <param name="image">The image to convert.</param>
 		/// <returns>Returns the image source from the image.</returns>
-		public static System.Windows.Media.ImageSource XTImageSource(this System.Drawing.Bitmap image)
+		public static System.Windows.Media.ImageSource ToImageSource(this System.Drawing.Bitmap image)
 		{
 			var hBitmap = image.GetHbitmap();
 			try
